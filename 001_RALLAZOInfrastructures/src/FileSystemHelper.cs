@@ -189,6 +189,40 @@ namespace RALLAZO.Infrastructures {
         }
 
         /// <summary>
+        /// Modifies the lines in the defined file: the last lines of the file get the given texts
+        /// appended, one text per line in order.
+        /// </summary>
+        /// <param name="filePath">Path to the file.</param>
+        /// <param name="lines">Texts to append to the last lines.</param>
+        public static void ModifyLines(string filePath, string[] lines)
+        {
+            if (String.IsNullOrEmpty(filePath)) {
+                throw new ArgumentException(Infrastructures.ErrorArgumentCannotBeNullOrEmpty, "filePath");
+            }
+            if (lines == null) {
+                throw new ArgumentNullException("lines");
+            }
+            if (lines.Length == 0) {
+                throw new ArgumentException(Infrastructures.ErrorArgumentCannotBeNullOrEmpty, "lines");
+            }
+
+            // As in DeleteLines, the lines at the end of the file are the ones changed. For
+            // example, 5 lines with 2 texts changes lines 4 and 5.
+            String[] fileLines = File.ReadAllLines(filePath);
+            if (fileLines.Length < lines.Length) {
+                throw new ArgumentException(Infrastructures.ErrorArgumentLengthCannotBeGreaterThanNumberOfLinesInTheFile, "lines");
+            }
+            int first = fileLines.Length - lines.Length;
+            for (int i = 0; i < lines.Length; i++) {
+                fileLines[first + i] += lines[i];
+            }
+
+            File.Delete(filePath);
+            File.Create(filePath).Close();
+            AppendLines(filePath, fileLines);
+        }
+
+        /// <summary>
         /// Deletes the lines in the defined file.
         /// </summary>
         /// <param name="filePath">Path to the file.</param>

@@ -3,12 +3,8 @@ using System;
 using Microsoft.TeamFoundation.Client;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 
-using TfsInterfaces;
+using RALLAZO.TfsInterfaces;
 using Microsoft.TeamFoundation;
-using Microsoft.TeamFoundation.VersionControl.Client;
-// needed to be referenced from GAC - need to reference it explicitly
-// see bug http://connect.microsoft.com/VisualStudio/feedback/details/703251/km-cannot-use-the-following-sdk-12-class-microsoft-teamfoundation-buildintegration-common-hostid-because-microsoft-teamfoundatio
-using Microsoft.TeamFoundation.Build.Common;
 
 using RALLAZO.Infrastructures;
 using Microsoft.TeamFoundation.Server;

@@ -1,10 +1,8 @@
 using System;
 using Microsoft.TeamFoundation.Client;
-using Microsoft.TeamFoundation.VersionControl.Client;
 using RALLAZO.Infrastructures;
 using Microsoft.TeamFoundation.Server;
 using System.Security.Principal;
-using Microsoft.TeamFoundation.Common;
 using System.Runtime.Serialization;
 
 namespace RALLAZO.TfsInfrastructures

@@ -50,6 +50,26 @@ namespace RALLAZO.TfsInfrastructures
 
 		#endregion
 
+		#region Public Properties
+
+		/// <summary>
+		/// The TFS Server Name
+		/// </summary>
+		public string ServerName
+		{
+			get { return server.Name; }
+		}
+
+		/// <summary>
+		/// Team Project Name
+		/// </summary>
+		public string ProjectName
+		{
+			get { return projectName; }
+		}
+
+		#endregion
+
 		#region Public Methods
 
 		/// <summary>
@@ -576,13 +596,13 @@ namespace RALLAZO.TfsInfrastructures
 			switch (link.LinkType)
 			{
 				// Link types other than these three are ignored without any error.
-				case ArtifactType.LINK:
+				case ArtifactType.Hyperlink:
 					addHyperLink(item, link.URL, link.Comment);
 					break;
-				case ArtifactType.WORK_ITEM:
+				case ArtifactType.RelatedItem:
 					addRelatedWorkItemLink(item, link.Id, link.Comment);
 					break;
-				case ArtifactType.TEST_RESULT:
+				case ArtifactType.Test:
 					// For a test result the URL member carries the test result id, not a web
 					// address.
 					AddTestResultLink(item, link.URL, link.Comment);

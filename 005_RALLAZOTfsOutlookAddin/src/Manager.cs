@@ -226,7 +226,7 @@ namespace RALLAZO.TfsOutlookAddin
         public static WorkItem InitializeWorkItem(MappedItem item)
         {
             WorkItemHelper helper = getWIHelper(item);
-            WorkItem result = helper.InitWorkItem(item.WorkItemType);
+            WorkItem result = helper.CreateWorkItem(item.WorkItemType);
             return result;
         }
 

@@ -6,7 +6,7 @@ using Microsoft.TeamFoundation.WorkItemTracking.Controls;
 using Microsoft.TeamFoundation.WorkItemTracking.Client;
 
 using RALLAZO.Infrastructures;
-using TfsInfrastructures;
+using RALLAZO.TfsInfrastructures;
 
 namespace RALLAZO.TfsOutlookAddin
 {
@@ -27,7 +27,7 @@ namespace RALLAZO.TfsOutlookAddin
         private Options()
         {
             InitializeComponent();
-            this.Icon = Resource.Options;
+            this.Icon = Resource.OptionsIcon;
         }
 
         private IOutlookActions m_OutlookHelper;

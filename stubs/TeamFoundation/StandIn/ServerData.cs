@@ -1,5 +1,5 @@
 // Stand-in for the Team Foundation Server itself (see README): the file server.xml of a server's
-// store, holding its users, its team projects and their area and iteration trees.
+// store, holding its users, its team projects (with their state) and their area and iteration trees.
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
@@ -64,6 +64,7 @@ namespace Microsoft.TeamFoundation.StandIn
         [XmlAttribute] public int Id;
         /// <summary>vstfs:///Classification/TeamProject/{guid}</summary>
         [XmlAttribute] public string Uri;
+        [XmlAttribute] public Microsoft.TeamFoundation.Server.ProjectState Status;
         /// <summary>Root of the area tree; its Name is the project name.</summary>
         public NodeData Areas = new NodeData();
         /// <summary>Root of the iteration tree; its Name is the project name.</summary>

@@ -240,6 +240,35 @@ namespace RALLAZO.TfsOutlookAddin {
         #endregion
         #region Add menu bar
 
+        /// <summary>
+        /// Builds the explorer's command bar. A bar of the same name left from an earlier load is
+        /// deleted first, and the new bar is temporary, so its controls never pile up. When a valid
+        /// mapping is current, the captions follow it as ChangeProject sets them.
+        /// </summary>
+        private void InitializeMenu() {
+            Outlook.Explorer explorer = m_Application.ActiveExplorer();
+            if (explorer == null) {
+                return;
+            }
+            try {
+                explorer.CommandBars[MENUBAR_NAME].Delete();
+            } catch (ArgumentException) {
+            }
+            CommandBar menuBar = explorer.CommandBars.Add(MENUBAR_NAME, MsoBarPosition.msoBarTop, false, true);
+            m_CreateNewWI = AddCommandBarButton(menuBar, m_CreateNewWI, Resource.New, Resource.NewDescription, 1757, new _CommandBarButtonEvents_ClickEventHandler(this.NewTfsTask_Click));
+            m_CreateEmptyWI = AddCommandBarButton(menuBar, m_CreateEmptyWI, Resource.NewEmpty, Resource.NewEmptyDescription, 18, new _CommandBarButtonEvents_ClickEventHandler(this.NewEmptyTfsTask_Click));
+            m_CreateWI = AddCommandBarButton(menuBar, m_CreateWI, Resource.NewWI, Resource.NewWIDescription, 1695, new _CommandBarButtonEvents_ClickEventHandler(this.NewWI_Click));
+            m_Find = AddCommandBarComboBox(menuBar, m_Find, Resource.Search, Resource.Search, new _CommandBarComboBoxEvents_ChangeEventHandler(this.locateWorkItemText_Change));
+            m_Locate = AddCommandBarButton(menuBar, m_Locate, Resource.Locate, Resource.Locate, 25, new _CommandBarButtonEvents_ClickEventHandler(this.Locate_Click));
+            m_Queries = AddCommandBarButton(menuBar, m_Queries, MsoButtonStyle.msoButtonIconAndCaption, Resource.Queries, Resource.Queries, true, 1759, new _CommandBarButtonEvents_ClickEventHandler(this.Queries_Click));
+            m_SelectProject = AddCommandBarButton(menuBar, m_SelectProject, MsoButtonStyle.msoButtonCaption, Resource.NoProject, Resource.SelectProject, true, 0, new _CommandBarButtonEvents_ClickEventHandler(this.SelectProject_Click));
+            m_Options = AddCommandBarButton(menuBar, m_Options, MsoButtonStyle.msoButtonIconAndCaption, Resource.Options, Resource.Options, true, 548, new _CommandBarButtonEvents_ClickEventHandler(this.Options_Click));
+            m_About = AddCommandBarButton(menuBar, m_About, Resource.About, Resource.About, 984, new _CommandBarButtonEvents_ClickEventHandler(this.About_Click));
+            menuBar.Visible = true;
+            if ((Manager.CurrentItem != null) && (Manager.CurrentItem.IsValid())) {
+                ChangeProject(null, Manager.CurrentItem);
+            }
+        }
         /// <summary>Add a command bar button.</summary>
         private static CommandBarButton AddCommandBarButton(CommandBar menuBar, CommandBarButton button, string caption, string description, int faceId, _CommandBarButtonEvents_ClickEventHandler handler) {
             return AddCommandBarButton(menuBar, button, MsoButtonStyle.msoButtonIconAndCaption, caption, description, false, faceId, handler);

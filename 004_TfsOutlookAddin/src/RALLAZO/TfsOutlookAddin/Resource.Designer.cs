@@ -57,11 +57,29 @@ namespace RALLAZO.TfsOutlookAddin {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Add Work Item Types.
+        /// </summary>
+        internal static string AddWorkItemType {
+            get {
+                return ResourceManager.GetString("AddWorkItemType", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Team Foundation Server.
         /// </summary>
         internal static string ApplicationName {
             get {
                 return ResourceManager.GetString("ApplicationName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to \TfsOutlookAddin\.
+        /// </summary>
+        internal static string ApplicationPath {
+            get {
+                return ResourceManager.GetString("ApplicationPath", resourceCulture);
             }
         }
         
@@ -98,7 +116,23 @@ namespace RALLAZO.TfsOutlookAddin {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to TFS Comment.
+        ///   Looks up a localized string similar to \RALLAZO.
+        /// </summary>
+        internal static string CompanyPath {
+            get {
+                return ResourceManager.GetString("CompanyPath", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to &lt;customUI xmlns=&quot;http://schemas.microsoft.com/office/2006/01/customui&quot; onLoad=&quot;Ribbon_OnLoad&quot;&gt;
+        ///  &lt;ribbon&gt;
+        ///    &lt;tabs&gt;
+        ///      &lt;tab idMso=&quot;TabNewMailMessage&quot;&gt;
+        ///        &lt;group id=&quot;TfsGroup&quot; label=&quot;TFS Comment&quot;&gt;
+        ///          &lt;button id=&quot;New&quot; getLabel=&quot;New_GetLabel&quot; onAction=&quot;New_OnAction&quot; size=&quot;large&quot; imageMso=&quot;NewTask&quot; /&gt;
+        ///          &lt;button id=&quot;NewEmpty&quot; getLabel=&quot;NewEmpty_GetLabel&quot; onAction=&quot;NewEmpty_OnAction&quot; imageMso=&quot;NewTask&quot; /&gt;
+        ///          &lt;dynamicMenu id=&quot;NewWI&quot; label=&quot;New WI&quot; getContent=&quot;New_GetContent&quot; imageMso [rest of string was truncated].
         /// </summary>
         internal static string CustomUICreate {
             get {
@@ -107,11 +141,27 @@ namespace RALLAZO.TfsOutlookAddin {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to TFS Details.
+        ///   Looks up a localized string similar to &lt;customUI xmlns=&quot;http://schemas.microsoft.com/office/2006/01/customui&quot; onLoad=&quot;Ribbon_OnLoad&quot;&gt;
+        ///  &lt;ribbon&gt;
+        ///    &lt;tabs&gt;
+        ///      &lt;tab idMso=&quot;TabReadMessage&quot;&gt;
+        ///        &lt;group id=&quot;TfsGroup&quot; label=&quot;TFS Details&quot;&gt;
+        ///          &lt;button id=&quot;New&quot; getLabel=&quot;New_GetLabel&quot; onAction=&quot;New_OnAction&quot; size=&quot;large&quot; imageMso=&quot;NewTask&quot; /&gt;
+        ///          &lt;button id=&quot;NewEmpty&quot; getLabel=&quot;NewEmpty_GetLabel&quot; onAction=&quot;NewEmpty_OnAction&quot; imageMso=&quot;NewTask&quot; /&gt;
+        ///          &lt;dynamicMenu id=&quot;NewWI&quot; label=&quot;New WI&quot; getContent=&quot;New_GetContent&quot; imageMso=&quot;N [rest of string was truncated].
         /// </summary>
         internal static string CustomUIRead {
             get {
                 return ResourceManager.GetString("CustomUIRead", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to  (Empty).
+        /// </summary>
+        internal static string EmptySuffix {
+            get {
+                return ResourceManager.GetString("EmptySuffix", resourceCulture);
             }
         }
         
@@ -125,6 +175,98 @@ namespace RALLAZO.TfsOutlookAddin {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to &lt;/div&gt;&lt;/body&gt;&lt;/html&gt;.
+        /// </summary>
+        internal static string ExportClose {
+            get {
+                return ResourceManager.GetString("ExportClose", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to &lt;/tr&gt;.
+        /// </summary>
+        internal static string ExportCloseRow {
+            get {
+                return ResourceManager.GetString("ExportCloseRow", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to &lt;/table&gt;.
+        /// </summary>
+        internal static string ExportCloseTable {
+            get {
+                return ResourceManager.GetString("ExportCloseTable", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to &lt;th width=&quot;{0}%&quot; align=&quot;left&quot; bgcolor=&quot;#D4D0C8&quot;&gt;{1}&lt;/th&gt;.
+        /// </summary>
+        internal static string ExportHeaderCell {
+            get {
+                return ResourceManager.GetString("ExportHeaderCell", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to &lt;body&gt;&lt;div style=&quot;font-family: Tahoma, Arial; font-size: 9pt&quot;&gt;.
+        /// </summary>
+        internal static string ExportOpen {
+            get {
+                return ResourceManager.GetString("ExportOpen", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to &lt;html&gt;&lt;head&gt;&lt;meta http-equiv=&quot;Content-Type&quot; content=&quot;text/html; charset=utf-8&quot;&gt;&lt;title&gt;{0}&lt;/title&gt;&lt;/head&gt;
+        ///.
+        /// </summary>
+        internal static string ExportOpenHeader {
+            get {
+                return ResourceManager.GetString("ExportOpenHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to &lt;tr&gt;.
+        /// </summary>
+        internal static string ExportOpenRow {
+            get {
+                return ResourceManager.GetString("ExportOpenRow", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to &lt;table border=&quot;1&quot; cellspacing=&quot;0&quot; cellpadding=&quot;3&quot; width=&quot;100%&quot; style=&quot;border-collapse: collapse&quot;&gt;.
+        /// </summary>
+        internal static string ExportOpenTable {
+            get {
+                return ResourceManager.GetString("ExportOpenTable", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to &lt;tr&gt;&lt;td colspan=&quot;{0}&quot;&gt;&lt;b&gt;Total: {1}&lt;/b&gt;&lt;/td&gt;&lt;/tr&gt;
+        ///.
+        /// </summary>
+        internal static string ExportTotalRow {
+            get {
+                return ResourceManager.GetString("ExportTotalRow", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to &lt;td&gt;{0}&lt;/td&gt;.
+        /// </summary>
+        internal static string ExportValueCell {
+            get {
+                return ResourceManager.GetString("ExportValueCell", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Tfs_Attachments\.
         /// </summary>
         internal static string FilesFolder {
@@ -134,10 +276,18 @@ namespace RALLAZO.TfsOutlookAddin {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Field {0} contains an invalid value.
+        ///   Looks up a localized string similar to The search reached the {0} of the results.
         ///
-        ///Valid options are:
-        ///{1}.
+        ///Continue searching from the {1} row?.
+        /// </summary>
+        internal static string FindWorkItems {
+            get {
+                return ResourceManager.GetString("FindWorkItems", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Field {0} contains an invalid value..
         /// </summary>
         internal static string InvalidFieldValue {
             get {
@@ -151,6 +301,15 @@ namespace RALLAZO.TfsOutlookAddin {
         internal static string Locate {
             get {
                 return ResourceManager.GetString("Locate", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The text was not found..
+        /// </summary>
+        internal static string MatchNotFound {
+            get {
+                return ResourceManager.GetString("MatchNotFound", resourceCulture);
             }
         }
         
@@ -191,6 +350,16 @@ namespace RALLAZO.TfsOutlookAddin {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to System.Drawing.Bitmap.
+        /// </summary>
+        internal static System.Drawing.Bitmap NewMess {
+            get {
+                object obj = ResourceManager.GetObject("NewMess", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to New WI.
         /// </summary>
         internal static string NewWI {
@@ -227,6 +396,26 @@ namespace RALLAZO.TfsOutlookAddin {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to System.Drawing.Icon.
+        /// </summary>
+        internal static System.Drawing.Icon OptionsIcon {
+            get {
+                object obj = ResourceManager.GetObject("OptionsIcon", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to System.Drawing.Bitmap.
+        /// </summary>
+        internal static System.Drawing.Bitmap Print {
+            get {
+                object obj = ResourceManager.GetObject("Print", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap PrivateQuery {
@@ -256,6 +445,16 @@ namespace RALLAZO.TfsOutlookAddin {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to System.Drawing.Bitmap.
+        /// </summary>
+        internal static System.Drawing.Bitmap Refresh {
+            get {
+                object obj = ResourceManager.GetObject("Refresh", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Search.
         /// </summary>
         internal static string Search {
@@ -265,11 +464,49 @@ namespace RALLAZO.TfsOutlookAddin {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to System.Drawing.Bitmap.
+        /// </summary>
+        internal static System.Drawing.Bitmap SearchNext {
+            get {
+                object obj = ResourceManager.GetObject("SearchNext", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to System.Drawing.Bitmap.
+        /// </summary>
+        internal static System.Drawing.Bitmap SearchPrivious {
+            get {
+                object obj = ResourceManager.GetObject("SearchPrivious", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Select project to be accesed from Outlook..
         /// </summary>
         internal static string SelectProject {
             get {
                 return ResourceManager.GetString("SelectProject", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to SELECT [System.Id], [System.Title], [System.State], [System.AssignedTo] FROM WorkItems WHERE [System.TeamProject] = &apos;{0}&apos; AND [System.Title] CONTAINS &apos;{1}&apos; ORDER BY [System.Id].
+        /// </summary>
+        internal static string SimpleWIQuery {
+            get {
+                return ResourceManager.GetString("SimpleWIQuery", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Team Query - {0}.
+        /// </summary>
+        internal static string TeamSystemQuery {
+            get {
+                return ResourceManager.GetString("TeamSystemQuery", resourceCulture);
             }
         }
         
@@ -289,6 +526,15 @@ namespace RALLAZO.TfsOutlookAddin {
         internal static string ValidationError {
             get {
                 return ResourceManager.GetString("ValidationError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Work item types:.
+        /// </summary>
+        internal static string WorkItemTypes {
+            get {
+                return ResourceManager.GetString("WorkItemTypes", resourceCulture);
             }
         }
     }
