@@ -23,14 +23,18 @@ namespace RALLAZO.Tests.Infrastructures
             server.Start();
             Thread serve = new Thread(() =>
             {
-                for (int i = 0; i < 2; i++)
+                try
                 {
-                    HttpListenerContext ctx = server.GetContext();
-                    byte[] body = Encoding.UTF8.GetBytes("payload");
-                    if (ctx.Request.Url.AbsolutePath != "/file.txt") ctx.Response.StatusCode = 404;
-                    else ctx.Response.OutputStream.Write(body, 0, body.Length);
-                    ctx.Response.Close();
+                    for (int i = 0; i < 2; i++)
+                    {
+                        HttpListenerContext ctx = server.GetContext();
+                        byte[] body = Encoding.UTF8.GetBytes("payload");
+                        if (ctx.Request.Url.AbsolutePath != "/file.txt") ctx.Response.StatusCode = 404;
+                        else ctx.Response.OutputStream.Write(body, 0, body.Length);
+                        ctx.Response.Close();
+                    }
                 }
+                catch (Exception) { } // the listener was closed early
             });
             serve.Start();
             string target = Path.GetTempFileName();
@@ -43,8 +47,8 @@ namespace RALLAZO.Tests.Infrastructures
             }
             finally
             {
-                serve.Join(5000);
                 server.Close();
+                serve.Join(5000);
                 File.Delete(target);
             }
         }

@@ -24,7 +24,7 @@ namespace RALLAZO.Tests.TfsInfrastructures
                 File.ReadAllText(Path.Combine(second, "server.xml")).Replace("Name=\"Alpha\"", "Name=\"Gamma\""));
         }
 
-        static Action<Form> Pick(string server, params string[] projects)
+        static Action<Form> Pick(string button, string server, params string[] projects)
         {
             return f =>
             {
@@ -32,14 +32,14 @@ namespace RALLAZO.Tests.TfsInfrastructures
                 CheckedListBox list = Find<CheckedListBox>(f, "projectList");
                 foreach (string project in projects)
                     list.SetItemChecked(list.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf(project), true);
-                Click(f, "okButton");
+                Click(f, button);
             };
         }
 
         [Fact]
         public void PickerGivesTheServerAndTheProjectsPicked()
         {
-            WhenShown(Pick("second", "Gamma", "Beta"));
+            WhenShown(Pick("okButton", "second", "Gamma", "Beta"));
             TfsServerHelper helper = new TfsServerHelper(DomainProjectPickerMode.AllowProjectSelect | DomainProjectPickerMode.AllowMultiSelect);
             Assert.Equal("second", helper.ServerName);
             Assert.Equal("second", helper.Server.Name);
@@ -47,21 +47,21 @@ namespace RALLAZO.Tests.TfsInfrastructures
             Assert.Equal("vstfs:///Classification/TeamProject/7f1c2a10-0000-4000-8000-000000000009", helper.Projects.Single(p => p.Name == "Beta").Uri);
 
             // Single project mode keeps the last ticked project only.
-            WhenShown(Pick(S, "Alpha", "Beta"));
+            WhenShown(Pick("okButton", S, "Alpha", "Beta"));
             Assert.Equal("Beta", TfsServerHelper.SelectProjectName());
-            WhenShown(Pick(S, "Alpha", "Beta"));
+            WhenShown(Pick("okButton", S, "Alpha", "Beta"));
             Assert.Equal(new[] { "Alpha", "Beta" }, TfsServerHelper.SelectProjectsNames(false));
         }
 
         [Fact]
-        public void CancelledPickerGivesNothing()
+        public void CancelledPickerGivesNothingWhateverWasTicked()
         {
-            WhenShown(f => Click(f, "cancelButton"));
+            WhenShown(Pick("cancelButton", "second", "Beta"));
             TfsServerHelper helper = new TfsServerHelper();
             Assert.Null(helper.Server);
             Assert.Equal(string.Empty, helper.ServerName);
             Assert.Null(helper.SelectedProjectName);
-            WhenShown(f => Click(f, "cancelButton"));
+            WhenShown(Pick("cancelButton", S, "Alpha"));
             Assert.Null(TfsServerHelper.SelectProjectsNames(true));
         }
 

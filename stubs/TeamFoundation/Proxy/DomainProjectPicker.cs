@@ -24,8 +24,6 @@ namespace Microsoft.TeamFoundation.Proxy
         private readonly ComboBox m_Servers = new ComboBox();
         private readonly CheckedListBox m_Projects = new CheckedListBox();
         private readonly Button m_Ok = new Button();
-        private TeamFoundationServer m_SelectedServer;
-        private ProjectInfo[] m_SelectedProjects;
 
         public DomainProjectPicker(DomainProjectPickerMode mode)
         {
@@ -52,7 +50,7 @@ namespace Microsoft.TeamFoundation.Proxy
             m_Ok.Name = "okButton";
             m_Ok.Text = "OK";
             m_Ok.SetBounds(192, 264, 75, 23);
-            m_Ok.Click += OnOk;
+            m_Ok.DialogResult = DialogResult.OK;
             Button cancel = new Button { Name = "cancelButton", Text = "Cancel", DialogResult = DialogResult.Cancel };
             cancel.SetBounds(273, 264, 75, 23);
 
@@ -63,11 +61,22 @@ namespace Microsoft.TeamFoundation.Proxy
             m_Ok.Enabled = m_Servers.SelectedItem != null;
         }
 
-        /// <summary>The server picked when the dialog closed with OK.</summary>
-        public TeamFoundationServer SelectedServer { get { return m_SelectedServer; } }
+        /// <summary>The server picked in the dialog, however it was closed.</summary>
+        public TeamFoundationServer SelectedServer
+        {
+            get { return m_Servers.SelectedItem == null ? null : TeamFoundationServerFactory.GetServer((string)m_Servers.SelectedItem); }
+        }
 
-        /// <summary>The projects ticked when the dialog closed with OK.</summary>
-        public ProjectInfo[] SelectedProjects { get { return m_SelectedProjects; } }
+        /// <summary>The projects ticked in the dialog, however it was closed.</summary>
+        public ProjectInfo[] SelectedProjects
+        {
+            get
+            {
+                List<ProjectInfo> projects = new List<ProjectInfo>();
+                foreach (ProjectItem item in m_Projects.CheckedItems) projects.Add(item.Project);
+                return projects.ToArray();
+            }
+        }
 
         /// <summary>Lists the projects of the picked server that are not being deleted.</summary>
         private void LoadProjects()
@@ -91,15 +100,6 @@ namespace Microsoft.TeamFoundation.Proxy
         private IEnumerable<int> EnumerateChecked()
         {
             foreach (int index in m_Projects.CheckedIndices) yield return index;
-        }
-
-        private void OnOk(object sender, EventArgs e)
-        {
-            m_SelectedServer = TeamFoundationServerFactory.GetServer((string)m_Servers.SelectedItem);
-            List<ProjectInfo> projects = new List<ProjectInfo>();
-            foreach (ProjectItem item in m_Projects.CheckedItems) projects.Add(item.Project);
-            m_SelectedProjects = projects.ToArray();
-            DialogResult = DialogResult.OK;
         }
 
         private sealed class ProjectItem
