@@ -897,9 +897,9 @@ namespace RALLAZO.TfsInfrastructures
             }
 
             // The project root node is not in the collection of root nodes, so a URI that matches
-            // none of them falls back to the parent of the first root. This happens only when
-            // there are at least two roots. With one root or none, the result is null.
-            if (roots.Count > 1) return roots[0].ParentNode;
+            // none of them falls back to the parent of the first root. With no root, the result
+            // is null.
+            if (roots.Count > 0) return roots[0].ParentNode;
 
             return null;
         }

@@ -105,6 +105,12 @@ namespace RALLAZO.Tests.TfsInfrastructures
                 TeamProjectHelper.GetAreaPathNodes(S, "Beta"));
             Assert.Equal(new[] { @"Alpha\Iteration 1", @"Alpha\Iteration 2", @"Alpha\Release 1" },
                 TeamProjectHelper.GetIterationNodes(S, "Alpha"));
+
+            // A tree that has a single top-level node after the import maps its root too.
+            TeamProjectHelper.DeleteNode(S, @"Beta\Iteration\Release 1");
+            doc.LoadXml("<Iteration><Node Name=\"Sprint\" Id=\"9\" /></Iteration>");
+            Assert.Equal(new Dictionary<string, string> { { "0", "12" }, { "9", "24" } },
+                TeamProjectHelper.ImportIterations(S, "Beta", doc.DocumentElement));
         }
 
         [Fact]
