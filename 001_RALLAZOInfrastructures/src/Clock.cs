@@ -21,7 +21,7 @@ namespace RALLAZO.Infrastructures {
             // GetSystemTime fills the structure with UTC, not local time.
             SafeNativeMethods.GetSystemTime(ref gmtTime);
 
-            DateTime dt = new DateTime(gmtTime.wYear, gmtTime.wMonth, gmtTime.wDay, (gmtTime.wHour + GMT_PLUS + 1) % 24, gmtTime.wMinute, gmtTime.wSecond, gmtTime.wMilliseconds);
+            DateTime dt = new DateTime(gmtTime.wYear, gmtTime.wMonth, gmtTime.wDay, (gmtTime.wHour + GMT_PLUS) % 24, gmtTime.wMinute, gmtTime.wSecond, gmtTime.wMilliseconds);
             return dt;
         }
 
@@ -34,7 +34,7 @@ namespace RALLAZO.Infrastructures {
             gmtTime.wYear = (ushort)dt.Year;
             gmtTime.wMonth = (ushort)dt.Month;
             gmtTime.wDay = (ushort)dt.Day;
-            gmtTime.wHour = (ushort)((23 + dt.Hour - GMT_PLUS) % 24);
+            gmtTime.wHour = (ushort)((24 + dt.Hour - GMT_PLUS) % 24);
             gmtTime.wMinute = (ushort)dt.Minute;
             gmtTime.wSecond = (ushort)dt.Second;
             gmtTime.wMilliseconds = (ushort)dt.Millisecond;
