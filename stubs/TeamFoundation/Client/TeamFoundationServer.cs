@@ -5,11 +5,11 @@ using Microsoft.TeamFoundation.StandIn;
 
 namespace Microsoft.TeamFoundation.Client
 {
-    public class TeamFoundationServer : IServiceProvider
+    public class TeamFoundationServer
     {
         private readonly ServerStore m_Store;
 
-        public TeamFoundationServer(string name)
+        internal TeamFoundationServer(string name)
         {
             m_Store = ServerStore.Open(name);
         }
@@ -18,10 +18,8 @@ namespace Microsoft.TeamFoundation.Client
 
         public string Name { get { return m_Store.Name; } }
 
-        public Uri Uri { get { return new Uri("http://" + m_Store.Name + ":8080/"); } }
-
         /// <summary>DOMAIN\name of the user the store names as current, else of this process's user.</summary>
-        public string AuthenticatedUserName
+        internal string AuthenticatedUserName
         {
             get
             {

@@ -9,7 +9,7 @@ namespace Microsoft.TeamFoundation.StandIn
     [XmlRoot("Server")]
     public class ServerData
     {
-        public const string FileName = "server.xml";
+        internal const string FileName = "server.xml";
 
         /// <summary>Account name of the user the server authenticates (DOMAIN\name).</summary>
         [XmlAttribute] public string CurrentUser;
@@ -19,24 +19,24 @@ namespace Microsoft.TeamFoundation.StandIn
         [XmlArrayItem("User")] public List<UserData> Users = new List<UserData>();
         [XmlArrayItem("Project")] public List<ProjectData> Projects = new List<ProjectData>();
 
-        public ProjectData FindProject(string name)
+        internal ProjectData FindProject(string name)
         {
             return Projects.Find(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
         }
 
-        public ProjectData FindProjectByUri(string uri)
+        internal ProjectData FindProjectByUri(string uri)
         {
             return Projects.Find(p => string.Equals(p.Uri, uri, StringComparison.OrdinalIgnoreCase));
         }
 
-        public UserData FindUser(string accountName)
+        internal UserData FindUser(string accountName)
         {
             return Users.Find(u => string.Equals(u.AccountName, accountName, StringComparison.OrdinalIgnoreCase)
                 || string.Equals(u.Domain + "\\" + u.AccountName, accountName, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>Finds a node of any project by its URI.</summary>
-        public NodeData FindNode(string uri, out ProjectData project)
+        internal NodeData FindNode(string uri, out ProjectData project)
         {
             foreach (ProjectData p in Projects)
             {
@@ -61,7 +61,6 @@ namespace Microsoft.TeamFoundation.StandIn
     public class ProjectData
     {
         [XmlAttribute] public string Name;
-        [XmlAttribute] public int Id;
         /// <summary>vstfs:///Classification/TeamProject/{guid}</summary>
         [XmlAttribute] public string Uri;
         [XmlAttribute] public Microsoft.TeamFoundation.Server.ProjectState Status;
@@ -80,7 +79,7 @@ namespace Microsoft.TeamFoundation.StandIn
         [XmlAttribute] public string Name;
         [XmlElement("Node")] public List<NodeData> Children = new List<NodeData>();
 
-        public NodeData Find(string uri)
+        internal NodeData Find(string uri)
         {
             if (string.Equals(Uri, uri, StringComparison.OrdinalIgnoreCase)) return this;
             foreach (NodeData c in Children)
@@ -91,7 +90,7 @@ namespace Microsoft.TeamFoundation.StandIn
             return null;
         }
 
-        public NodeData FindById(int id)
+        internal NodeData FindById(int id)
         {
             if (Id == id) return this;
             foreach (NodeData c in Children)
@@ -103,7 +102,7 @@ namespace Microsoft.TeamFoundation.StandIn
         }
 
         /// <summary>Finds the node of a path such as "Proj\A\B" below this root (named "Proj").</summary>
-        public NodeData FindByPath(string path)
+        internal NodeData FindByPath(string path)
         {
             if (string.IsNullOrEmpty(path)) return null;
             string[] parts = path.Trim('\\').Split('\\');
@@ -114,7 +113,7 @@ namespace Microsoft.TeamFoundation.StandIn
             return node;
         }
 
-        public NodeData FindParent(NodeData child)
+        internal NodeData FindParent(NodeData child)
         {
             foreach (NodeData c in Children)
             {
