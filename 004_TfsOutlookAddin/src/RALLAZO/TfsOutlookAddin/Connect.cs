@@ -503,7 +503,7 @@ namespace RALLAZO.TfsOutlookAddin {
                 return;
             }
             MappedItem mapping = (MappedItem)item.Tag;
-            createNewWI(mapping, true);
+            createNewWI(mapping, false);
         }
         public void Locate_OnAction(IRibbonControl control) {
             // The ribbon has no text box value of its own to read, so it uses the text last stored
