@@ -86,7 +86,7 @@ namespace RALLAZO.TfsOutlookAddin
             string UserPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
 
             if (UserPath.IndexOf(@"file:///") == 0)
-                UserPath = configPath.Substring(8);
+                UserPath = UserPath.Substring(8);
 
             UserPath += Resource.CompanyPath;
             if (!Directory.Exists(UserPath))
@@ -198,9 +198,9 @@ namespace RALLAZO.TfsOutlookAddin
         static WorkItemHelper getWIHelper(MappedItem item)
         {
             // Reuses the cached helper only when the requested server and project match the
-            // current item, ignoring case. Otherwise it builds a throwaway helper that is not
+            // cached helper's, ignoring case. Otherwise it builds a throwaway helper that is not
             // cached, so asking about another project leaves m_WIHelper alone.
-            return m_WIHelper == null || CurrentItem == null || !string.Equals(CurrentItem.TeamServer, item.TeamServer, System.StringComparison.InvariantCultureIgnoreCase) || !string.Equals(CurrentItem.TeamProject, item.TeamProject, System.StringComparison.InvariantCultureIgnoreCase)
+            return m_WIHelper == null || !string.Equals(m_WIHelper.ServerName, item.TeamServer, System.StringComparison.InvariantCultureIgnoreCase) || !string.Equals(m_WIHelper.ProjectName, item.TeamProject, System.StringComparison.InvariantCultureIgnoreCase)
                 ? new WorkItemHelper(item.TeamServer, item.TeamProject) : m_WIHelper;
         }
         internal static List<MappedItem> SelectProjects()

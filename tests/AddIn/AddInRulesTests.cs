@@ -136,6 +136,17 @@ namespace RALLAZO.Tests.AddIn
         }
 
         [Fact]
+        public void AfterTheCurrentProjectChangesANewItemIsMadeInTheNewProject()
+        {
+            Manager.Search("mail");
+            Manager.CurrentItem = new MappedItem("tfsserver", "Beta", "Bug");
+            WorkItem item = Manager.InitializeWorkItem(Manager.CurrentItem);
+            item.Fields["Title"].Value = "Made after the switch";
+            item.Save();
+            Assert.Equal("Beta", item.Fields["Team Project"].Value);
+        }
+
+        [Fact]
         public void SearchKeepsAQuoteInsideTheWiqlLiteral()
         {
             Assert.Equal(new[] { 3 }, Manager.Search("O'Brien's").Cast<WorkItem>().Select(w => w.Id));
