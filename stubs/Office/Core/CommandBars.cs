@@ -237,7 +237,7 @@ namespace Microsoft.Office.Core
                 _CommandBarButtonEvents_ClickEventHandler handler = Click;
                 bool cancelDefault = false;
                 if (handler != null)
-                    handler(this, ref cancelDefault);
+                    Ribbon.Host(delegate { handler(this, ref cancelDefault); });
             };
         }
 
@@ -316,7 +316,7 @@ namespace Microsoft.Office.Core
             m_Typed = false;
             _CommandBarComboBoxEvents_ChangeEventHandler handler = Change;
             if (handler != null)
-                handler(this);
+                Ribbon.Host(delegate { handler(this); });
         }
     }
 }

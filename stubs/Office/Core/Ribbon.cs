@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using System.Xml;
 
@@ -106,20 +105,30 @@ namespace Microsoft.Office.Core
 
         internal Control Control { get { return m_Tabs; } }
 
-        /// <summary>Calls the add-in's public method of that name; its exception goes on to the caller.</summary>
+        /// <summary>
+        /// Calls the add-in's public method of that name. As Office does, an exception the add-in
+        /// throws is not let into the host: it is written to the error output and null returned.
+        /// </summary>
         internal static object Call(object addIn, string callback, params object[] args)
         {
             MethodInfo method = addIn.GetType().GetMethod(callback);
             if (method == null)
                 throw new MissingMethodException(addIn.GetType().FullName, callback);
+            object result = null;
+            Host(delegate { result = method.Invoke(addIn, args); });
+            return result;
+        }
+
+        /// <summary>Runs an add-in's handler; its exception is written to the error output, as Office ignores it.</summary>
+        internal static void Host(Action handler)
+        {
             try
             {
-                return method.Invoke(addIn, args);
+                handler();
             }
-            catch (TargetInvocationException ex)
+            catch (Exception ex)
             {
-                ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
-                throw;
+                Console.Error.WriteLine("Add-in error: " + (ex is TargetInvocationException ? ex.InnerException : ex));
             }
         }
 
