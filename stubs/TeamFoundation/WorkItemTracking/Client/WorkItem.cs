@@ -71,7 +71,6 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public string Description
         {
             get { return (string)m_Fields["System.Description"].Value; }
-            set { m_Fields["System.Description"].Value = value; }
         }
 
         public string History

@@ -116,13 +116,6 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
     public class FieldDefinitionCollection : ReadOnlyList<FieldDefinition>
     {
         internal FieldDefinitionCollection(List<FieldDefinition> items) : base(items) { }
-
-        /// <summary>The field of that name or reference name, or null.</summary>
-        internal FieldDefinition Find(string name)
-        {
-            return m_Items.Find(f => string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase)
-                || string.Equals(f.ReferenceName, name, StringComparison.OrdinalIgnoreCase));
-        }
     }
 
     public class AllowedValuesCollection : ReadOnlyList<string>
