@@ -27,8 +27,7 @@ namespace RALLAZO.Tests.AddIn
 
         public AddInHarness(Mapping mapping)
         {
-            Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Seed"), Store);
-            Environment.SetEnvironmentVariable("TFS_STORE", Store);
+            TfsInfrastructures.SeedStoreTest.UseSeed(Store);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "appdata"));
             // Manager keeps its work item helper for the same server and project; drop one made on another test's store.
             typeof(Manager).GetField("m_WIHelper", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -77,15 +76,6 @@ namespace RALLAZO.Tests.AddIn
             Directory.Delete(Root, true);
         }
 
-        static void Copy(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
-
         /// <summary>The shown items of the explorer's TFS bar.</summary>
         public IEnumerable<ToolStripItem> BarItems()
         {
@@ -123,6 +113,23 @@ namespace RALLAZO.Tests.AddIn
                 foreach (T inner in Controls<T>(control))
                     yield return inner;
             }
+        }
+
+        /// <summary>The tool strip item of the window with this name (a mail window's ribbon control, a tool).</summary>
+        public static ToolStripItem Item(Control window, string name)
+        {
+            return Controls<ToolStrip>(window).Select(s => s.Items[name]).Single(i => i != null);
+        }
+
+        /// <summary>The items of a drop-down as it drops down, and their texts ("-" for a separator).</summary>
+        public static ToolStripItem[] MenuItems(ToolStripItem menu, out string[] texts)
+        {
+            ToolStripDropDownItem dropDown = (ToolStripDropDownItem)menu;
+            dropDown.ShowDropDown();
+            ToolStripItem[] items = dropDown.DropDownItems.Cast<ToolStripItem>().ToArray();
+            dropDown.HideDropDown();
+            texts = items.Select(i => i is ToolStripSeparator ? "-" : i.Text).ToArray();
+            return items;
         }
 
         /// <summary>The control of the window with this name.</summary>

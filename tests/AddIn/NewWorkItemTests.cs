@@ -76,23 +76,6 @@ namespace RALLAZO.Tests.AddIn
             return m_AddIn.Outlook.ActiveInspector();
         }
 
-        /// <summary>The ribbon control of the mail window with this id.</summary>
-        static ToolStripItem Ribbon(Form window, string id)
-        {
-            return AddInHarness.Controls<ToolStrip>(window).Select(s => s.Items[id]).Single(i => i != null);
-        }
-
-        /// <summary>The texts of a drop-down's items, "-" for a separator, and the items.</summary>
-        static ToolStripItem[] Items(ToolStripItem menu, out string[] texts)
-        {
-            ToolStripDropDownItem dropDown = (ToolStripDropDownItem)menu;
-            dropDown.ShowDropDown();
-            ToolStripItem[] items = dropDown.DropDownItems.Cast<ToolStripItem>().ToArray();
-            dropDown.HideDropDown();
-            texts = items.Select(i => i is ToolStripSeparator ? "-" : i.Text).ToArray();
-            return items;
-        }
-
         /// <summary>Runs the click; a message box it shows is closed and fails the test.</summary>
         static void Click(Action click)
         {
@@ -172,7 +155,7 @@ namespace RALLAZO.Tests.AddIn
         public void NewInAMailWindowTakesThatMailNotTheExplorersSelectionAndATextMailGivesItsText()
         {
             Outlook.MailItem mail = Mail(1);
-            Click(Ribbon(Display(mail), "New").PerformClick);
+            Click(AddInHarness.Item(Display(mail), "New").PerformClick);
 
             Assert.Equal(mail.Subject, Dialog().Title);
             Assert.Equal(mail.Body, Dialog().Description);
@@ -219,7 +202,7 @@ namespace RALLAZO.Tests.AddIn
 
             // In a mail window the entries take the window's mail (no attachments), not the explorer's selection.
             Outlook.MailItem mail = Mail(1);
-            ToolStripItem[] ribbon = Items(Ribbon(Display(mail), "NewWI"), out texts);
+            ToolStripItem[] ribbon = AddInHarness.MenuItems(AddInHarness.Item(Display(mail), "NewWI"), out texts);
             Assert.Equal(bar.Select(i => i is ToolStripSeparator ? "-" : i.Text), texts);
             Click(ribbon[0].PerformClick);
             Assert.Equal("Task", Dialog().Type.Name);
@@ -252,9 +235,9 @@ namespace RALLAZO.Tests.AddIn
         public void LocateInAMailWindowOpensTheItemItsSubjectNamesAndShowsItsIdInTheSearchBox()
         {
             Form window = Display(Mail(1));
-            Click(Ribbon(window, "Locate").PerformClick);
+            Click(AddInHarness.Item(window, "Locate").PerformClick);
             Assert.Equal("Task 1: Mail import fails on large attachments", AddInHarness.Open<WorkItemDialog>().Text);
-            Assert.Equal("1", Ribbon(window, "Find").Text);
+            Assert.Equal("1", AddInHarness.Item(window, "Find").Text);
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Microsoft.TeamFoundation;
 using Microsoft.TeamFoundation.Proxy;
+using RALLAZO.Infrastructures;
 using RALLAZO.TfsInfrastructures;
 using Xunit;
 
@@ -19,7 +20,7 @@ namespace RALLAZO.Tests.TfsInfrastructures
         public TfsServerHelperTests()
         {
             string second = Path.Combine(m_Root, "second");
-            CopyFolder(Path.Combine(m_Root, S), second);
+            FileSystemHelper.CopyFolderContent(Path.Combine(m_Root, S), second);
             File.WriteAllText(Path.Combine(second, "server.xml"),
                 File.ReadAllText(Path.Combine(second, "server.xml")).Replace("Name=\"Alpha\"", "Name=\"Gamma\""));
         }

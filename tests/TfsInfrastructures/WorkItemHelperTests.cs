@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -17,32 +16,8 @@ namespace RALLAZO.Tests.TfsInfrastructures
     /// that sets it shares the collection "TfsStore" and none runs in parallel with another.
     /// </summary>
     [Collection("TfsStore")]
-    public class WorkItemHelperTests : IDisposable
+    public class WorkItemHelperTests : SeedStoreTest
     {
-        const string Server = "tfsserver";
-        readonly string m_Root;
-
-        public WorkItemHelperTests()
-        {
-            m_Root = Path.Combine(Path.GetTempPath(), "wih-" + Guid.NewGuid().ToString("N"));
-            CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Seed"), m_Root);
-            Environment.SetEnvironmentVariable("TFS_STORE", m_Root);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(m_Root, true);
-        }
-
-        static void CopyFolder(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string file in Directory.GetFiles(from))
-                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
-            foreach (string dir in Directory.GetDirectories(from))
-                CopyFolder(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
-
         static Dictionary<string, string> Fields(params string[] nameValues)
         {
             Dictionary<string, string> d = new Dictionary<string, string>();
@@ -60,7 +35,7 @@ namespace RALLAZO.Tests.TfsInfrastructures
         {
             string file = Path.Combine(m_Root, "mail.txt");
             File.WriteAllText(file, "body of the mail");
-            WorkItemHelper helper = new WorkItemHelper(Server, "Alpha");
+            WorkItemHelper helper = new WorkItemHelper(S, "Alpha");
 
             int id = helper.Create("Task", Fields("Title", "New from mail", "System.AssignedTo", "Anna Smith"),
                 new ReadOnlyCollection<LinkDescription>(new[] { new LinkDescription("http://wiki/x", "spec", "Workitem Hyperlink"), new LinkDescription(2, "same"), new LinkDescription("42", "run", null) { LinkType = ArtifactType.Test } }),
@@ -80,26 +55,26 @@ namespace RALLAZO.Tests.TfsInfrastructures
             Attachment att = wi.Attachments.Cast<Attachment>().Single();
             Assert.Equal("mail.txt", att.Name);
             Assert.Equal("body of the mail", File.ReadAllText(att.Uri.LocalPath));
-            Assert.Equal(8, new WorkItemHelper(Server, "Beta").Create("Bug", Fields("Title", "second")));
+            Assert.Equal(8, new WorkItemHelper(S, "Beta").Create("Bug", Fields("Title", "second")));
         }
 
         [Fact]
         public void CreateRejectsAnUnknownFieldOrTypeAndAnItemThatCannotBeValid()
         {
-            WorkItemHelper helper = new WorkItemHelper(Server, "Alpha");
+            WorkItemHelper helper = new WorkItemHelper(S, "Alpha");
 
             Assert.Throws<WorkItemHelperException>(() => helper.Create("Task", Fields("Title", "x", "Colour", "red")));
-            Assert.Throws<WorkItemHelperException>(() => WorkItemHelper.Create(Server, "Alpha", "Epic", Fields(), true));
+            Assert.Throws<WorkItemHelperException>(() => WorkItemHelper.Create(S, "Alpha", "Epic", Fields(), true));
             // Title is required and has no allowed value to fall back on.
             WorkItemHelperException ex = Assert.Throws<WorkItemHelperException>(() => helper.Create("Task", Fields("Title", "")));
             Assert.Contains("Title", ex.Message);
-            Assert.Empty(WorkItemHelper.GetWorkItemsData(Server, "SELECT [System.Id] FROM WorkItems WHERE [System.Id] > 6"));
+            Assert.Empty(WorkItemHelper.GetWorkItemsData(S, "SELECT [System.Id] FROM WorkItems WHERE [System.Id] > 6"));
         }
 
         [Fact]
         public void SaveFillsAnInvalidListValueWithTheFirstAllowedOne()
         {
-            WorkItemData data = WorkItemHelper.Create(Server, "Beta", "Bug", Fields("Title", "t", "State", "Frozen", "Priority", "9"), true);
+            WorkItemData data = WorkItemHelper.Create(S, "Beta", "Bug", Fields("Title", "t", "State", "Frozen", "Priority", "9"), true);
 
             Assert.Equal("Active", data.Fields.Single(f => f.Id == "System.State").Value);
             Assert.Equal(1, data.Fields.Single(f => f.Id == "Microsoft.VSTS.Common.Priority").Value);
@@ -109,7 +84,7 @@ namespace RALLAZO.Tests.TfsInfrastructures
         [Fact]
         public void UpdateWritesANewRevisionAndKeepsTheOldOne()
         {
-            WorkItemHelper helper = new WorkItemHelper(Server, "Alpha");
+            WorkItemHelper helper = new WorkItemHelper(S, "Alpha");
 
             helper.Update(4, Fields("Assigned To", "Anna Smith", "History", "moved"),
                 new ReadOnlyCollection<LinkDescription>(new[] { new LinkDescription(1, "blocks") }), null);
@@ -127,7 +102,7 @@ namespace RALLAZO.Tests.TfsInfrastructures
         [Fact]
         public void GetWorkItemsDataRunsLowerCasedWiql()
         {
-            Collection<WorkItemData> hits = WorkItemHelper.GetWorkItemsData(Server,
+            Collection<WorkItemData> hits = WorkItemHelper.GetWorkItemsData(S,
                 "select [system.id], [system.title] from [workitems] where [system.teamproject] = 'alpha' and [title] contains 'mail' order by [system.id] desc");
 
             Assert.Equal(new[] { 3, 2, 1 }, Ids(hits));
@@ -139,22 +114,22 @@ namespace RALLAZO.Tests.TfsInfrastructures
         [Fact]
         public void GetWorkItemsDataRunsAStoredQueryOfTheProject()
         {
-            Assert.Equal(new[] { 2 }, Ids(WorkItemHelper.GetWorkItemsData(Server, "Alpha", "Active Bugs")));
+            Assert.Equal(new[] { 2 }, Ids(WorkItemHelper.GetWorkItemsData(S, "Alpha", "Active Bugs")));
             // A private query of the current user, with @me.
-            Assert.Equal(new[] { 2 }, Ids(WorkItemHelper.GetWorkItemsData(Server, "Alpha", "My Work Items")));
+            Assert.Equal(new[] { 2 }, Ids(WorkItemHelper.GetWorkItemsData(S, "Alpha", "My Work Items")));
             // Names match exactly.
-            Assert.Throws<WorkItemHelperException>(() => WorkItemHelper.GetWorkItemsData(Server, "Alpha", "active bugs"));
+            Assert.Throws<WorkItemHelperException>(() => WorkItemHelper.GetWorkItemsData(S, "Alpha", "active bugs"));
         }
 
         [Fact]
         public void GetLastModifiedFollowsTheLatestChange()
         {
-            Assert.Equal("4", WorkItemHelper.GetLastModified(Server, "Alpha").Id);
-            Assert.Equal("6", WorkItemHelper.GetLastModified(Server, "Beta").Id);
+            Assert.Equal("4", WorkItemHelper.GetLastModified(S, "Alpha").Id);
+            Assert.Equal("6", WorkItemHelper.GetLastModified(S, "Beta").Id);
 
-            new WorkItemHelper(Server, "Alpha").Update(2, Fields("Priority", "3"));
+            new WorkItemHelper(S, "Alpha").Update(2, Fields("Priority", "3"));
 
-            Assert.Equal("2", WorkItemHelper.GetLastModified(Server, "Alpha").Id);
+            Assert.Equal("2", WorkItemHelper.GetLastModified(S, "Alpha").Id);
         }
 
         [Fact]
@@ -163,7 +138,7 @@ namespace RALLAZO.Tests.TfsInfrastructures
             string output = Path.Combine(m_Root, "export.xml");
             string files = Path.Combine(m_Root, "files");
 
-            WorkItemHelper.ExportItems(Server, "[System.Id] = 1 or [System.Id] = 4", output, files);
+            WorkItemHelper.ExportItems(S, "[System.Id] = 1 or [System.Id] = 4", output, files);
 
             XmlDocument doc = new XmlDocument();
             doc.Load(output);
@@ -188,11 +163,11 @@ namespace RALLAZO.Tests.TfsInfrastructures
         [Fact]
         public void Promote2StateMovesTheMatchingItemsToTheState()
         {
-            WorkItemData[] done = WorkItemHelper.Promote2State(Server,
+            WorkItemData[] done = WorkItemHelper.Promote2State(S,
                 "[System.TeamProject] = 'Alpha' AND [System.WorkItemType] = 'Task' AND [System.State] = 'Active'", "Closed", "Completed", "done");
 
             Assert.Equal(new[] { 1, 4 }, Ids(done));
-            WorkItem wi = new WorkItemHelper(Server, "Alpha").GetWorkItem(4);
+            WorkItem wi = new WorkItemHelper(S, "Alpha").GetWorkItem(4);
             Assert.Equal("Closed", wi.State);
             Assert.Equal("Completed", wi.Reason);
             Assert.Equal("done", wi.History);
@@ -202,7 +177,7 @@ namespace RALLAZO.Tests.TfsInfrastructures
         [Fact]
         public void AvailableTypesAndFieldsComeFromTheProject()
         {
-            WorkItemHelper helper = new WorkItemHelper(Server, "Beta");
+            WorkItemHelper helper = new WorkItemHelper(S, "Beta");
 
             Assert.Equal(new[] { "Task", "Bug" }, helper.GetAvailableWorkItemTypes());
             string[] bug = helper.GetAvailableFields("Bug");
