@@ -93,6 +93,19 @@ namespace RALLAZO.TfsOutlookAddin
         }
 
         /// <summary>
+        /// The field's allowed values, one a line, for the invalid value message.
+        /// </summary>
+        internal static string AllowedValuesText(Field field)
+        {
+            StringBuilder values = new StringBuilder();
+            foreach (string value in field.AllowedValues)
+            {
+                values.AppendLine(value);
+            }
+            return values.ToString().TrimEnd();
+        }
+
+        /// <summary>
         /// Fields that break the type's rules are listed and nothing is saved; otherwise the item
         /// is saved and the form shows it as stored.
         /// </summary>
@@ -104,7 +117,7 @@ namespace RALLAZO.TfsOutlookAddin
                 StringBuilder message = new StringBuilder();
                 foreach (Field field in invalid)
                 {
-                    message.AppendLine(string.Format(CultureInfo.InvariantCulture, Resource.InvalidFieldValue, field.Name));
+                    message.AppendLine(string.Format(CultureInfo.InvariantCulture, Resource.InvalidFieldValue, field.Name, AllowedValuesText(field)));
                 }
                 RtlAwareMessageBox.Show(this, message.ToString(), Resource.ValidationError, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;

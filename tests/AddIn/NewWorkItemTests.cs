@@ -137,6 +137,14 @@ namespace RALLAZO.Tests.AddIn
         }
 
         [Fact]
+        public void ASubjectTheMappedFieldDoesNotAllowIsReportedWithTheFieldsValidOptions()
+        {
+            Manager.CurrentItem.SubjectMapping = "State";
+            string text = Message(m_AddIn.Bar("New Task").PerformClick);
+            Assert.Equal("Field State contains an invalid value." + "\nValid options are:\nActive" + Environment.NewLine + "Closed", text);
+        }
+
+        [Fact]
         public void WithoutTheHtmlMappingTheTextBodyIsTakenAndClosingUnsavedLeavesTheSubjectAndRemovesTheFiles()
         {
             Manager.CurrentItem.UseHTML = false;

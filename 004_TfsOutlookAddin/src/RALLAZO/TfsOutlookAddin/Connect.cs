@@ -746,7 +746,7 @@ namespace RALLAZO.TfsOutlookAddin {
             }
             wi.Fields[fieldName].Value = value;
             if (!wi.Fields[fieldName].IsValid) {
-                RtlAwareMessageBox.Show(null, string.Format(System.Globalization.CultureInfo.InvariantCulture, Resource.InvalidFieldValue, fieldName), Resource.ValidationError);
+                RtlAwareMessageBox.Show(null, string.Format(System.Globalization.CultureInfo.InvariantCulture, Resource.InvalidFieldValue, fieldName, WorkItemDialog.AllowedValuesText(wi.Fields[fieldName])), Resource.ValidationError);
             }
         }
         private void createNewItem(bool isExplorerCall) {

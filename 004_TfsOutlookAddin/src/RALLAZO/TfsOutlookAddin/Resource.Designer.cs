@@ -287,7 +287,9 @@ namespace RALLAZO.TfsOutlookAddin {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Field {0} contains an invalid value..
+        ///   Looks up a localized string similar to Field {0} contains an invalid value.
+        ///Valid options are:
+        ///{1}.
         /// </summary>
         internal static string InvalidFieldValue {
             get {
