@@ -141,7 +141,7 @@ namespace RALLAZO.Tests.AddIn
         {
             Manager.CurrentItem.SubjectMapping = "State";
             string text = Message(m_AddIn.Bar("New Task").PerformClick);
-            Assert.Equal("Field State contains an invalid value." + "\nValid options are:\nActive" + Environment.NewLine + "Closed", text);
+            Assert.Equal("Field State contains an invalid value.\n\nValid options are:\nActive" + Environment.NewLine + "Closed", text);
         }
 
         [Fact]

@@ -288,6 +288,7 @@ namespace RALLAZO.TfsOutlookAddin {
         
         /// <summary>
         ///   Looks up a localized string similar to Field {0} contains an invalid value.
+        ///
         ///Valid options are:
         ///{1}.
         /// </summary>
