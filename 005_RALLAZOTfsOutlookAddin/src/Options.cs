@@ -35,9 +35,8 @@ namespace RALLAZO.TfsOutlookAddin
         private void frmSetting_Load(object sender, EventArgs e)
         {
             // The tree is built from copies of the stored mappings, so Cancel keeps those as they
-            // were. The combo gets the same MappedItem
-            // objects as the level-2 node tags, so edits on the mapping tab reach the objects that
-            // OK collects.
+            // were. The combo gets the same MappedItem objects as the level-2 node tags, so edits
+            // on the mapping tab reach the objects that OK collects.
             if (Manager.MappedItems != null)
             {
                 foreach (MappedItem item in Manager.MappedItems)
