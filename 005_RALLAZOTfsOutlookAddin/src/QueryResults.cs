@@ -33,6 +33,7 @@ namespace RALLAZO.TfsOutlookAddin
         private QueryResults(WorkItemCollection col, ResultOptions resultOptions, IOutlookActions outlookHelper)
             : this(outlookHelper)
         {
+            m_QueryString = col.Query.QueryString;
             // Without display fields no columns can be shown. The grid stays empty and the info
             // bar is not set.
             if (resultOptions.DisplayFields == null || resultOptions.DisplayFields.Count == 0)

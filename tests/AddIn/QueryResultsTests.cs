@@ -132,5 +132,20 @@ namespace RALLAZO.Tests.AddIn
             Assert.Equal(new[] { "OK" }, Key(grid, Keys.F3, DialogResult.OK));
             Assert.Equal(3, grid.CurrentCell.RowIndex);
         }
+
+        [Fact]
+        public void F5InTheWindowOfSeveralLocateHitsRunsTheirSearchAgain()
+        {
+            m_AddIn.Bar("").Text = "mail";
+            m_AddIn.Bar("Locate").PerformClick();
+            DataGridView grid = Grid(AddInHarness.Open<QueryResults>());
+            Assert.Equal(new[] { "1", "2", "3" }, Ids(grid));
+            WorkItem added = Manager.InitializeWorkItem(Manager.CurrentItem);
+            added.Title = "New mail digest";
+            added.Save();
+            Key(grid, Keys.F5, DialogResult.None);
+            // Sorted as the window's options say: ID descending.
+            Assert.Equal(new[] { "7", "3", "2", "1" }, Ids(grid));
+        }
     }
 }

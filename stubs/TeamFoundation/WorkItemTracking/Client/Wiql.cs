@@ -40,8 +40,12 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         /// <summary>The ORDER BY list: reference name and direction.</summary>
         public readonly List<KeyValuePair<string, SortType>> OrderBy = new List<KeyValuePair<string, SortType>>();
 
+        /// <summary>The query's text as given.</summary>
+        public readonly string Text;
+
         private Wiql(string text, WorkItemStore store)
         {
+            Text = text;
             m_Store = store;
             m_Tokens = Tokenize(text);
         }

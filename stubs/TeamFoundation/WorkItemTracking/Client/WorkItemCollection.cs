@@ -1,6 +1,6 @@
-// Stand-in for Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItemCollection,
+// Stand-in for Microsoft.TeamFoundation.WorkItemTracking.Client.WorkItemCollection, Query,
 // DisplayFieldList, SortFieldList and SortType (see README): the work items a WIQL query found,
-// with the query's select list as display fields and its ORDER BY as sort fields.
+// with the query's text, its select list as display fields and its ORDER BY as sort fields.
 using System;
 using System.Collections.Generic;
 
@@ -16,10 +16,12 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
     {
         private readonly DisplayFieldList m_DisplayFields;
         private readonly SortFieldList m_SortFields;
+        private readonly Query m_Query;
 
         internal WorkItemCollection(Wiql query, List<WorkItem> items)
             : base(items)
         {
+            m_Query = new Query(query.Text);
             m_DisplayFields = new DisplayFieldList(query.Select);
             m_SortFields = new SortFieldList(query.OrderBy);
             Resort();
@@ -29,6 +31,9 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
         public DisplayFieldList DisplayFields { get { return m_DisplayFields; } }
 
         public SortFieldList SortFields { get { return m_SortFields; } }
+
+        /// <summary>The query that found the items.</summary>
+        public Query Query { get { return m_Query; } }
 
         /// <summary>Orders the items by the sort fields, the first one first.</summary>
         public void Resort()
@@ -51,6 +56,19 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Client
             m_Items.Clear();
             foreach (int i in order) m_Items.Add(items[i]);
         }
+    }
+
+    /// <summary>A WIQL query's text.</summary>
+    public class Query
+    {
+        private readonly string m_QueryString;
+
+        internal Query(string queryString)
+        {
+            m_QueryString = queryString;
+        }
+
+        public string QueryString { get { return m_QueryString; } }
     }
 
     public class DisplayFieldList : ReadOnlyList<FieldDefinition>
