@@ -63,7 +63,7 @@ namespace RALLAZO.TfsOutlookAddin
             this.MinimumSize = new Size(220, 200);
             this.Name = "ChooseItem";
             this.ShowInTaskbar = false;
-            this.StartPosition = FormStartPosition.CenterParent;
+            this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = caption;
         }
 
