@@ -90,17 +90,6 @@ namespace Microsoft.TeamFoundation.StandIn
             return null;
         }
 
-        internal NodeData FindById(int id)
-        {
-            if (Id == id) return this;
-            foreach (NodeData c in Children)
-            {
-                NodeData n = c.FindById(id);
-                if (n != null) return n;
-            }
-            return null;
-        }
-
         /// <summary>Finds the node of a path such as "Proj\A\B" below this root (named "Proj").</summary>
         internal NodeData FindByPath(string path)
         {
@@ -111,17 +100,6 @@ namespace Microsoft.TeamFoundation.StandIn
             for (int i = 1; i < parts.Length && node != null; i++)
                 node = node.Children.Find(c => string.Equals(c.Name, parts[i], StringComparison.OrdinalIgnoreCase));
             return node;
-        }
-
-        internal NodeData FindParent(NodeData child)
-        {
-            foreach (NodeData c in Children)
-            {
-                if (c == child) return this;
-                NodeData p = c.FindParent(child);
-                if (p != null) return p;
-            }
-            return null;
         }
     }
 }
