@@ -103,7 +103,7 @@ namespace RALLAZO.Tests.AddIn
             QueryResults.Show(Manager.Search("Mail"), Manager.CurrentConfiguration.SimpleQueryFormat, this);
             QueryResults results = Open<QueryResults>();
             DataGridView grid = results.Controls.OfType<DataGridView>().Single();
-            Item(results, "mniSearchText").Text = "import";
+            Item(results, "mniSearchText").Text = "Brien";
             foreach (DialogResult answer in new[] { DialogResult.No, DialogResult.Yes })
             {
                 grid.CurrentCell = grid.Rows[2].Cells[0];

@@ -134,17 +134,17 @@ namespace RALLAZO.Tests.AddIn
         }
 
         [Fact]
-        public void F5InTheWindowOfSeveralLocateHitsRunsTheirSearchAgain()
+        public void TheWindowOfSeveralLocateHitsIsSortedByItsOptionsAndF5RunsTheirSearchAgain()
         {
             m_AddIn.Bar("").Text = "mail";
             m_AddIn.Bar("Locate").PerformClick();
             DataGridView grid = Grid(AddInHarness.Open<QueryResults>());
-            Assert.Equal(new[] { "1", "2", "3" }, Ids(grid));
+            // Sorted as the window's options say: ID descending.
+            Assert.Equal(new[] { "3", "2", "1" }, Ids(grid));
             WorkItem added = Manager.InitializeWorkItem(Manager.CurrentItem);
             added.Title = "New mail digest";
             added.Save();
             Key(grid, Keys.F5, DialogResult.None);
-            // Sorted as the window's options say: ID descending.
             Assert.Equal(new[] { "7", "3", "2", "1" }, Ids(grid));
         }
     }

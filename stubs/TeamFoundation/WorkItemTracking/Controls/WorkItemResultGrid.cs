@@ -38,13 +38,14 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Controls
             }
         }
 
-        /// <summary>The work items shown; setting it refills the rows.</summary>
+        /// <summary>The work items shown; setting it orders them by the options' sort and refills the rows.</summary>
         public WorkItemCollection WorkItemCollection
         {
             get { return m_WorkItems; }
             set
             {
                 m_WorkItems = value;
+                if (value != null) SortItems(value);
                 FillRows();
             }
         }
@@ -138,15 +139,10 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Controls
             }
 
             SortFieldCollection sortFields = new SortFieldCollection();
-            if (m_ResultOptions != null && m_ResultOptions.SortFields.GetEnumerator().MoveNext())
+            if (SortItems(items))
             {
-                items.SortFields.Clear();
                 foreach (SortField sort in m_ResultOptions.SortFields)
-                {
                     sortFields.Add(sort);
-                    items.SortFields.Add(sort.FieldName, sort.Ascending ? SortType.Ascending : SortType.Descending);
-                }
-                items.Resort();
             }
             else
             {
@@ -193,6 +189,17 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Controls
                 case FieldType.DateTime: return 120;
                 default: return 100;
             }
+        }
+
+        /// <summary>Orders the items by the options' sort fields; false when the options have none.</summary>
+        private bool SortItems(WorkItemCollection items)
+        {
+            if (m_ResultOptions == null || !m_ResultOptions.SortFields.GetEnumerator().MoveNext()) return false;
+            items.SortFields.Clear();
+            foreach (SortField sort in m_ResultOptions.SortFields)
+                items.SortFields.Add(sort.FieldName, sort.Ascending ? SortType.Ascending : SortType.Descending);
+            items.Resort();
+            return true;
         }
 
         /// <summary>The name of the select list's field a sort field names, else the name as given.</summary>
