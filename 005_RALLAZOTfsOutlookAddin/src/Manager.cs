@@ -50,14 +50,14 @@ namespace RALLAZO.TfsOutlookAddin
 				if (MappedItems == null) return null;
 
 				// Builds a new dictionary on every read, with one entry per project string. The
-				// first mapping wins and its work item type is dropped, e.g. two mappings of the
-				// same project with different types give one entry with a null type.
+				// project's first mapping wins, type included, so picking the project makes that
+				// mapping current.
 				Dictionary<string,MappedItem> dic=new Dictionary<string, MappedItem>();
 				foreach (MappedItem item in MappedItems)
 				{
 					string key=item.ToProjectString();
 					if(!dic.ContainsKey(key))
-						dic.Add(key, new MappedItem(item.TeamServer, item.TeamProject, null));
+						dic.Add(key, item);
 				}
 
 				return dic;

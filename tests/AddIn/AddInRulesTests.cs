@@ -50,8 +50,9 @@ namespace RALLAZO.Tests.AddIn
         }
 
         [Fact]
-        public void ProjectMenuListsEachMappedProjectOnceAndSwitchesOnlyToAnotherProject()
+        public void ProjectMenuListsEachMappedProjectOnceAndSwitchesOnlyToAnotherProjectWhoseFirstMappingMakesNewItems()
         {
+            Manager.Search("mail");
             string menu = m_AddIn.Connect.Projects_GetContent(this);
             Assert.Equal(new[] { @"tfsserver\Alpha", @"tfsserver\Beta" }, Regex.Matches(menu, "label=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value));
             MappedItem current = Manager.CurrentItem;
@@ -60,19 +61,13 @@ namespace RALLAZO.Tests.AddIn
             Assert.Same(current, Manager.CurrentItem);
             m_Id = "p_1";
             m_AddIn.Connect.Project_OnAction(this);
-            Assert.Equal(@"tfsserver\Beta", Manager.CurrentItem.ToProjectString());
             Assert.Equal(@"tfsserver\Beta", m_AddIn.Connect.Projects_GetLabel(this));
-        }
 
-        [Fact]
-        public void AfterTheCurrentProjectChangesANewItemIsMadeInTheNewProject()
-        {
-            Manager.Search("mail");
-            Manager.CurrentItem = new MappedItem("tfsserver", "Beta", "Bug");
-            WorkItem item = Manager.InitializeWorkItem(Manager.CurrentItem);
-            item.Fields["Title"].Value = "Made after the switch";
+            m_AddIn.Bar("New, Empty Bug").PerformClick();
+            WorkItem item = Find<WorkItemFormControl>(Open<WorkItemDialog>(), "m_Form").Item;
+            item.Title = "Made after the switch";
             item.Save();
-            Assert.Equal("Beta", item.Fields["Team Project"].Value);
+            Assert.Equal(new object[] { "Beta", "Bug" }, new[] { item.Fields["Team Project"].Value, item.Type.Name });
         }
 
         [Fact]
