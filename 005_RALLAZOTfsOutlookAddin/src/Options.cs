@@ -153,12 +153,12 @@ namespace RALLAZO.TfsOutlookAddin
             }
 
             // Something is preselected only when the combo has entries and none is chosen: the
-            // current default if one is set, otherwise the first entry.
+            // entry of the current default's text if one is set, otherwise the first entry.
             if (cmbProjects.SelectedIndex == -1 && cmbProjects.Items.Count > 0)
             {
                 if (!string.IsNullOrEmpty(txtDefaultProject.Text))
                 {
-                    cmbProjects.SelectedItem = Manager.CurrentItem;
+                    cmbProjects.SelectedIndex = cmbProjects.FindStringExact(txtDefaultProject.Text);
                  }
                 else
                 {

@@ -106,7 +106,7 @@ namespace RALLAZO.Tests.AddIn
         }
 
         [Fact]
-        public void CancelKeepsEditedAndDeletedMappingsAndOkGivesTheEditedFieldsToTheEqualCurrentMapping()
+        public void CancelKeepsEditedAndDeletedMappingsAndTheMappingTabOpensOnTheDefaultWhoseEditedFieldsOkKeeps()
         {
             // The mapping file is read back into a current mapping of its own that equals Alpha Task.
             using (AddInHarness addIn = new AddInHarness(Mapped(Map("Alpha", "Task"), Map("Alpha", "Bug"), Map("Beta", "Bug"))))
@@ -128,7 +128,10 @@ namespace RALLAZO.Tests.AddIn
 
                 Drive<Options>(addIn.Bar("Configuration").PerformClick, options =>
                 {
-                    MapBody(options, "History");
+                    // The Mapping tab opens on the current default.
+                    Find<TabControl>(options, "tabControl1").SelectedIndex = 1;
+                    Assert.Equal("tfsserver-Alpha-Task", Find<ComboBox>(options, "cmbProjects").Text);
+                    Find<ComboBox>(options, "cmbBodyMapping").SelectedItem = "History";
                     Find<Button>(options, "btnOk").PerformClick();
                 });
                 Assert.Equal("History", Manager.CurrentItem.BodyMapping);
