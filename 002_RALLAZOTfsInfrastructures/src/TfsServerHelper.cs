@@ -141,11 +141,10 @@ namespace RALLAZO.TfsInfrastructures
         /// <returns>string[] with project names</returns>
         public static string[] SelectProjectsNames(Boolean allowMultiSelect) {
             ProjectInfo[] selectedProjects = null;
-            // Both branches pass the same mode, so the result does not depend on allowMultiSelect.
             if(allowMultiSelect)
                 selectedProjects = SelectProjects(DomainProjectPickerMode.AllowMultiSelect);
             else
-                selectedProjects = SelectProjects(DomainProjectPickerMode.AllowMultiSelect);
+                selectedProjects = SelectProjects(DomainProjectPickerMode.AllowProjectSelect);
             return getNames(selectedProjects);
         }
         /// <summary>

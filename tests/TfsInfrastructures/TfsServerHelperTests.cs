@@ -51,7 +51,9 @@ namespace RALLAZO.Tests.TfsInfrastructures
             WhenShown(Pick("okButton", S, "Alpha", "Beta"));
             Assert.Equal("Beta", TfsServerHelper.SelectProjectName());
             WhenShown(Pick("okButton", S, "Alpha", "Beta"));
-            Assert.Equal(new[] { "Alpha", "Beta" }, TfsServerHelper.SelectProjectsNames(false));
+            Assert.Equal(new[] { "Beta" }, TfsServerHelper.SelectProjectsNames(false));
+            WhenShown(Pick("okButton", S, "Alpha", "Beta"));
+            Assert.Equal(new[] { "Alpha", "Beta" }, TfsServerHelper.SelectProjectsNames(true));
         }
 
         [Fact]
