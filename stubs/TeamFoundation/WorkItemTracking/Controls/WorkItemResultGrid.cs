@@ -151,8 +151,9 @@ namespace Microsoft.TeamFoundation.WorkItemTracking.Controls
             }
 
             m_ResultOptions = new ResultOptions(displayFields, sortFields);
+            // The items are sorted already; FillColumns fills their rows.
+            m_WorkItems = items;
             FillColumns();
-            WorkItemCollection = items;
         }
 
         /// <summary>The ids of the items of the selected rows.</summary>
