@@ -399,10 +399,11 @@ namespace RALLAZO.TfsInfrastructures
 		/// </summary>
 		/// <param name="teamFoundationServerUri">TFS Server URI</param> 
 		/// <param name="teamProjectName">Team Project name</param> 
-		/// <returns>Last modified Work Item data</returns>
+		/// <returns>Last modified Work Item data, or null when the project has no work items</returns>
         public static WorkItemData GetLastModified(string teamFoundationServerUri, string teamProjectName)
 		{
 			WorkItem workItem = GetLastModifiedWorkItem(teamFoundationServerUri, teamProjectName);
+			if (workItem == null) return null;
 			WorkItemData result = convertWorkItem(workItem);
 
 			return result;

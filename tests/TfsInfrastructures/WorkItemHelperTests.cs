@@ -130,6 +130,11 @@ namespace RALLAZO.Tests.TfsInfrastructures
             new WorkItemHelper(S, "Alpha").Update(2, Fields("Priority", "3"));
 
             Assert.Equal("2", WorkItemHelper.GetLastModified(S, "Alpha").Id);
+
+            // A project with no work items has none to give.
+            string server = Path.Combine(m_Root, S, "server.xml");
+            File.WriteAllText(server, File.ReadAllText(server).Replace("Project Name=\"Beta\"", "Project Name=\"Gamma\""));
+            Assert.Null(WorkItemHelper.GetLastModified(S, "Gamma"));
         }
 
         [Fact]
