@@ -611,6 +611,8 @@ namespace RALLAZO.TfsInfrastructures
             using (StreamWriter sw = new StreamWriter(ms))
             {
                 exportMembers(groupName, sw);
+                // An unknown group writes nothing, and an empty stream has no XML to read.
+                if (ms.Length == 0) return null;
 
                 // Seek BaseStream to the beginning position of BaseStream so that DataSet
                 // object can read from the beginning of the stream immediately.

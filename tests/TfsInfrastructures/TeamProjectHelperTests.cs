@@ -137,6 +137,8 @@ namespace RALLAZO.Tests.TfsInfrastructures
             Assert.Equal("asmith@contoso.local", doc.SelectSingleNode("/Group/Member[@Domain='CONTOSO']/@MailAddress").Value);
             DataTable members = h.ExportMembers("Contributors").Tables["Member"];
             Assert.Equal(new[] { "Anna Smith", "Developers", "Readers" }, members.Rows.Cast<DataRow>().Select(r => (string)r["DisplayName"]));
+            // A group that is not found has no members to export.
+            Assert.Null(h.ExportMembers("Testers"));
             // The group of the same name in another project is another group.
             Assert.Equal(new[] { "bwhite" }, TeamProjectHelper.GetMembersNames(S, "Beta", "Contributors"));
         }
