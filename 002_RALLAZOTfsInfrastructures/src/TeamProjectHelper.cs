@@ -1387,6 +1387,13 @@ namespace RALLAZO.TfsInfrastructures
 
             getNode(teamFoundationServerUri, nodePath, out service, out node);
             NodeInfo previousSiblingNode = getPreviousSiblingNode(service, node);
+            if (previousSiblingNode == null)
+            {
+                throw new TfsUtilitiesException(
+                    String.Format(CultureInfo.InvariantCulture,
+                    "Cannot indent node '{0}': it is the first child of its parent.",
+                    nodePath));
+            }
             service.MoveBranch(node.Uri, previousSiblingNode.Uri);
 
             return previousSiblingNode.Uri;
