@@ -69,15 +69,16 @@ namespace RALLAZO.TfsInfrastructures
         {
             // The constructor blocks on a modal dialog, so it must run on a thread that can show
             // Windows Forms UI.
-            DomainProjectPicker picker = new DomainProjectPicker(pickerMode);
-
-            // On any result other than OK all fields keep their defaults: null server, empty name,
-            // null projects.
-            if (System.Windows.Forms.DialogResult.OK == picker.ShowDialog())
+            using (DomainProjectPicker picker = new DomainProjectPicker(pickerMode))
             {
-                m_server = picker.SelectedServer;
-                m_serverName = picker.SelectedServer.Name;
-                m_projects = picker.SelectedProjects;
+                // On any result other than OK all fields keep their defaults: null server, empty
+                // name, null projects.
+                if (System.Windows.Forms.DialogResult.OK == picker.ShowDialog())
+                {
+                    m_server = picker.SelectedServer;
+                    m_serverName = picker.SelectedServer.Name;
+                    m_projects = picker.SelectedProjects;
+                }
             }
         }
         /// <summary>
@@ -153,12 +154,12 @@ namespace RALLAZO.TfsInfrastructures
         /// <param name="pickerMode">the kind of project picker that should be displayed</param>
         /// <returns>The selected projects, or null if the picker was cancelled</returns>
         internal static ProjectInfo[] SelectProjects(DomainProjectPickerMode pickerMode) {
-            DomainProjectPicker picker = new DomainProjectPicker(pickerMode);
-
-            // Only an OK result returns projects; cancel or close yields null rather than an empty
-            // array.
-            if (System.Windows.Forms.DialogResult.OK == picker.ShowDialog())
-                return picker.SelectedProjects;
+            using(DomainProjectPicker picker = new DomainProjectPicker(pickerMode)) {
+                // Only an OK result returns projects; cancel or close yields null rather than an
+                // empty array.
+                if (System.Windows.Forms.DialogResult.OK == picker.ShowDialog())
+                    return picker.SelectedProjects;
+            }
             return null;
         }    
     }
