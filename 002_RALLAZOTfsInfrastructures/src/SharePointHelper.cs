@@ -72,6 +72,7 @@ namespace RALLAZO.TfsInfrastructures
                     request.UseDefaultCredentials = true;
 
                     WebResponse webResponse = request.GetResponse();
+                    webResponse.Close();
                 }
                 catch (WebException ex)
                 {
