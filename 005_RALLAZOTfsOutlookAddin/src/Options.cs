@@ -18,10 +18,12 @@ namespace RALLAZO.TfsOutlookAddin
         /// </summary>
         public static DialogResult Show(IOutlookActions outlookHelper)
         {
-            Options frm = new Options();
-            frm.m_OutlookHelper = outlookHelper;
+            using (Options frm = new Options())
+            {
+                frm.m_OutlookHelper = outlookHelper;
 
-            return frm.ShowDialog();
+                return frm.ShowDialog();
+            }
         }
 
         private Options()
@@ -306,9 +308,9 @@ namespace RALLAZO.TfsOutlookAddin
         {
             try
             {
-                // The menu item can be reached without a project node selected, so this repeats
-                // the level check.
-                if (this.trvProjects.SelectedNode.Level != 1)
+                // The menu item can be reached without a project node, or any node, selected, so
+                // this repeats the level check.
+                if (this.trvProjects.SelectedNode == null || this.trvProjects.SelectedNode.Level != 1)
                 {
                     return;
                 }
