@@ -414,7 +414,9 @@ namespace RALLAZO.TfsOutlookAddin
             string html = rlHtmlMaker.GetHtml();
 
             // The browser is never shown on screen; it only loads the HTML so it can be printed.
+            // It is released with the window.
             WebBrowser w = new WebBrowser();
+            this.Disposed += delegate { w.Dispose(); };
             w.DocumentCompleted += webBrowser_DocumentCompleted;
             w.DocumentText = html;
         }
