@@ -3,6 +3,7 @@ namespace RALLAZO.TfsInfrastructures
     using System;
     using System.Net;
     using System.Threading;
+    using System.Web.Services.Protocols;
     using Microsoft.TeamFoundation.Build.Proxy;
     using Microsoft.TeamFoundation.Client;
 
@@ -104,9 +105,11 @@ namespace RALLAZO.TfsInfrastructures
             buildController.Url = buildControllerServiceUrl;
             
             string queueBuildUri;
-            // Retries with no limit: any exception from StartBuild, whether a busy server or a
-            // permanent error such as a bad build type, is written to the console and tried again
-            // every 500 ms, so this call returns only once a request is accepted.
+            // Retries with no limit while the service refuses the request with a SOAP fault, as it
+            // does while the build machine is busy; a fault that does not pass, such as an unknown
+            // build type, is retried the same way. The fault is written to the console and the
+            // request tried again every 500 ms. Any other exception, such as an unreachable or
+            // unauthorized service, reaches the caller.
             while (true)
             { 
                 try
@@ -114,7 +117,7 @@ namespace RALLAZO.TfsInfrastructures
                     queueBuildUri = buildController.StartBuild(buildParameters);
                     break;
                 }
-                catch (Exception e)
+                catch (SoapException e)
                 {
                     Console.WriteLine(e);
                     Thread.Sleep(500);
