@@ -61,9 +61,13 @@ namespace RALLAZO.Infrastructures {
             if (int.TryParse(logLevel, out level)) {
                 m_LogLevel = level;
             }
-            // Runs once per AppDomain. An exception here makes the type unusable for the rest of
-            // the process.
-            createLogFile();
+            // Runs once per AppDomain. A file that can't be made leaves logging without a writer,
+            // so Log writes nothing, instead of making the type unusable for the rest of the process.
+            try {
+                createLogFile();
+            } catch {
+                //we do nothing because we don't want to mess up anyone's app
+            }
         }
 
         #endregion construction
@@ -74,7 +78,8 @@ namespace RALLAZO.Infrastructures {
         /// called if a new log file is needed (only if another log file is to be appended to current)
         /// </summary>
         public static void StartNewLogging() {
-            // Any failure is swallowed, so logging may be left closed afterwards.
+            // Any failure is swallowed, so logging may be left closed afterwards; Log then writes
+            // nothing.
             try {
                 string fileName = ConfigurationManager.AppSettings["logFileName"];
                 if (string.IsNullOrEmpty(fileName)) {
@@ -151,16 +156,16 @@ namespace RALLAZO.Infrastructures {
         }
 
         private static bool loggingEnabled(int level) {
-            //if no logging not allowed
-            if (!m_LoggingEnabled || (level > m_LogLevel))
+            //if no logging not allowed, or no log file is open
+            if (!m_LoggingEnabled || (level > m_LogLevel) || sw == null)
                 return false;
             return true;
         }
 
         private static void writeEntry(params object[] messages) {
             foreach (object message in messages) {
-                // Messages are written back to back with no separator. A null element throws.
-                writeMessage(message.ToString());
+                // Messages are written back to back with no separator. A null element writes nothing.
+                writeMessage(Convert.ToString(message));
             }
             writeEnvironment();
         }
@@ -209,7 +214,7 @@ namespace RALLAZO.Infrastructures {
         /// <param name="level">log level.</param>
         public static void Log(string message, int level) {
             // Writing needs both the enabled flag and the file. Setting LoggingEnabled to true
-            // when no file was created leaves sw null.
+            // when no file was created writes nothing until StartNewLogging makes one.
             if (!loggingEnabled(level))
                 return;
             writeEntry(message);
