@@ -28,9 +28,8 @@ namespace RALLAZO.Infrastructures {
             // batch file redirected to.
             string outputRemote = ExecuteRemoteExecute(machineName);
             // The output file lies next to the command. For example, C:\tools\app.exe gives
-            // C:\tools\WarehouseRemoteExecute.txt. Replace acts on every occurrence of the file
-            // name in the path.
-            string batchFile = command.Replace(Path.GetFileName(command), "WarehouseRemoteExecute.txt");
+            // C:\tools\WarehouseRemoteExecute.txt.
+            string batchFile = Path.Combine(Path.GetDirectoryName(command), "WarehouseRemoteExecute.txt");
             string output = ReadRemoteFile(batchFile, machineName);
             return output;
         }
@@ -99,6 +98,9 @@ namespace RALLAZO.Infrastructures {
                 if (!(p == null || p.HasExited)) {
                     p.Kill();
                 }
+                if (p != null) {
+                    p.Dispose();
+                }
             }
             return text;
         }
@@ -145,11 +147,12 @@ namespace RALLAZO.Infrastructures {
         /// <summary>
         /// Gets the Visual Studio install path.
         /// </summary>
-        /// <returns>Installed Visual Studio 2005 location.</returns>
+        /// <returns>Installed Visual Studio 2005 location, or null when it is not installed.</returns>
         public static string GetVSInstallPath()
         {
-            RegistryKey rkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\8.0");
-            return rkey.GetValue("InstallDir") as string;
+            using (RegistryKey rkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\8.0")) {
+                return rkey == null ? null : rkey.GetValue("InstallDir") as string;
+            }
         }
         #endregion Private members
     }

@@ -60,5 +60,12 @@ namespace RALLAZO.Tests.Infrastructures
             Assert.Equal("hello world\n", RemoteExecute.ExecuteUtility("/bin/echo", "hello world", null));
             Assert.Equal(dir + "\n", RemoteExecute.ExecuteUtility("/bin/pwd", "-P", dir));
         }
+
+        // Without Visual Studio 2005 (as on this machine) its install path is null.
+        [Fact]
+        public void VSInstallPathIsNullWithoutVisualStudio()
+        {
+            Assert.Null(RemoteExecute.GetVSInstallPath());
+        }
     }
 }
