@@ -40,15 +40,16 @@ namespace RALLAZO.Infrastructures {
             try {
                 ADUser user = new ADUser();
 
-                DirectoryEntry entry = new DirectoryEntry(ldapPath);
-                // A property with no value has a null Value, and ToString then throws into the
-                // catch below.
-                user.UserName = entry.Properties["sAMAccountName"].Value.ToString();
-                user.DistinguishedName = entry.Properties["distinguishedName"].Value.ToString();
-                // Domain is everything after the first ",DC=". For example,
-                // CN=u,OU=x,DC=corp,DC=local gives "corp,DC=local". When there is no ",DC=",
-                // IndexOf returns -1 and the substring starts at index 3.
-                user.Domain = user.DistinguishedName.Substring(user.DistinguishedName.IndexOf(",DC=") + 4);
+                using (DirectoryEntry entry = new DirectoryEntry(ldapPath)) {
+                    // A property with no value has a null Value, and ToString then throws into the
+                    // catch below.
+                    user.UserName = entry.Properties["sAMAccountName"].Value.ToString();
+                    user.DistinguishedName = entry.Properties["distinguishedName"].Value.ToString();
+                }
+                // Domain is the first domain component, the domain's short name that the WMI
+                // lookup takes. For example, CN=u,OU=x,DC=corp,DC=local gives "corp". When there
+                // is no ",DC=", IndexOf returns -1 and the substring starts at index 3.
+                user.Domain = user.DistinguishedName.Substring(user.DistinguishedName.IndexOf(",DC=") + 4).Split(',')[0];
                 // With throwExeption false, the user is still returned with a null Sid when the
                 // SID lookup fails.
                 user.Sid = GetSid(user.Domain, user.UserName, throwExeption);
