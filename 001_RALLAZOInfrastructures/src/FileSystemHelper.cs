@@ -121,8 +121,8 @@ namespace RALLAZO.Infrastructures {
             }
 
             // Checked before the writer opens, because opening in append mode does not change the
-            // content.
-            bool emptyFile = IsEmptyFile(filePath);
+            // content. A missing file is created by the writer and counts as empty.
+            bool emptyFile = !File.Exists(filePath) || IsEmptyFile(filePath);
             using (StreamWriter sw = new StreamWriter(filePath, true)) {
                 // A non-empty file gets a line break first, so the new lines start on a fresh
                 // line.
@@ -272,9 +272,9 @@ namespace RALLAZO.Infrastructures {
             try {
                 reader = new StreamReader(filePath);
 
-                // Only the first line is checked, so a file that starts with an empty line counts
-                // as empty even if later lines have text.
-                emptyFile = String.IsNullOrEmpty(reader.ReadLine());
+                // A file is empty when it has no characters, so one that starts with an empty line
+                // but has text further down is not.
+                emptyFile = reader.Peek() == -1;
             } finally {
                 if (reader != null) {
                     reader.Close();
