@@ -47,8 +47,8 @@ namespace RALLAZO.Infrastructures {
             ConnectionOptions options = new ConnectionOptions();
             // Credentials are set only for a remote server. WMI rejects explicit credentials on a
             // local connection, and a server given as "." or "localhost" is treated as remote
-            // here.
-            if (Environment.MachineName != server) {
+            // here. Machine names compare without regard to case.
+            if (!string.Equals(Environment.MachineName, server, StringComparison.OrdinalIgnoreCase)) {
                 options.Username = userName;
                 options.Password = password;
             }
@@ -63,10 +63,11 @@ namespace RALLAZO.Infrastructures {
             // Connecting first makes authentication and reachability failures surface here, before
             // the method is invoked.
             mgmtScope.Connect();
-            ManagementObject appPool = new ManagementObject(mgmtScope.Path);
-            // The method takes no parameters; methodName must be one the provider exposes on the
-            // pool object.
-            appPool.InvokeMethod(methodName, null);
+            using (ManagementObject appPool = new ManagementObject(mgmtScope.Path)) {
+                // The method takes no parameters; methodName must be one the provider exposes on
+                // the pool object.
+                appPool.InvokeMethod(methodName, null);
+            }
         }
         #endregion
 

@@ -19,9 +19,9 @@ namespace RALLAZO.Infrastructures {
                 // truncated only after the download succeeds.
                 data = client.DownloadData(fileUrl);
 
-                FileStream fs = File.Create(targetFile);
-                fs.Write(data, 0, data.Length);
-                fs.Close();
+                using (FileStream fs = File.Create(targetFile)) {
+                    fs.Write(data, 0, data.Length);
+                }
             }
         }
         #endregion
