@@ -130,6 +130,7 @@ namespace RALLAZO.Tests.AddIn
             int id = SaveAndClose();
 
             Assert.Equal(subject + " Task " + id, mail.Subject);
+            Assert.True(mail.Saved);
             Assert.Empty(Directory.GetDirectories(AttachmentFolder));
             WorkItem stored = Manager.GetWorkItem(id);
             Assert.Equal(subject, stored.Title);

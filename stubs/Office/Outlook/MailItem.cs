@@ -27,6 +27,7 @@ namespace Microsoft.Office.Interop.Outlook
         private string m_Body = string.Empty;
         private string m_HTMLBody = string.Empty;
         private OlBodyFormat m_BodyFormat = OlBodyFormat.olFormatHTML;
+        private bool m_Saved = true;
 
         /// <summary>A new mail to compose.</summary>
         internal MailItem(Application application)
@@ -92,6 +93,7 @@ namespace Microsoft.Office.Interop.Outlook
             set
             {
                 m_Subject = value ?? string.Empty;
+                m_Saved = false;
                 EventHandler changed = Changed;
                 if (changed != null)
                     changed(this, EventArgs.Empty);
@@ -126,6 +128,15 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         public Attachments Attachments { get { return m_Attachments; } }
+
+        /// <summary>False from a change of the subject until Save.</summary>
+        public bool Saved { get { return m_Saved; } }
+
+        /// <summary>Keeps the mail's changes; the stand-in holds its mails in memory, so this marks them saved.</summary>
+        public void Save()
+        {
+            m_Saved = true;
+        }
 
         /// <summary>Opens the mail in a mail window; modal when Modal is true.</summary>
         public void Display(object Modal)

@@ -589,8 +589,9 @@ namespace RALLAZO.TfsOutlookAddin {
         #endregion
         /// <summary>
         /// Called back once a work item dialog finishes. It marks the source mail's subject with
-        /// the item id, deletes the temporary attachment folder, and forgets the mail. Unknown or
-        /// empty keys are ignored. An id of "0" or an empty id means no number is appended.
+        /// the item id and saves the mail, deletes the temporary attachment folder, and forgets the
+        /// mail. Unknown or empty keys are ignored. An id of "0" or an empty id means no number is
+        /// appended.
         /// </summary>
         public void UpdateMailItem(string wiKey, string wiId) {
             if (string.IsNullOrEmpty(wiKey)) {
@@ -602,6 +603,7 @@ namespace RALLAZO.TfsOutlookAddin {
             Outlook.MailItem mailItem = m_MailItems[wiKey];
             if ((!string.IsNullOrEmpty(wiId)) && (!string.Equals(wiId, "0", StringComparison.InvariantCultureIgnoreCase))) {
                 mailItem.Subject = mailItem.Subject + " " + "Task " + wiId;
+                mailItem.Save();
             }
             string wiPath = getWIFolderPath(wiKey);
             if (System.IO.Directory.Exists(wiPath)) {
