@@ -220,6 +220,26 @@ namespace RALLAZO.Tests.AddIn
         }
 
         [Fact]
+        public void NewWIListsTheMappingsAsTheOptionsDialogLeavesThem()
+        {
+            m_AddIn.DropDown("New WI");
+            Form window = Display(Mail(1));
+            AddInHarness.MenuItems(AddInHarness.Item(window, "NewWI"), out string[] texts);
+            AddInHarness.Drive<Options>(AddInHarness.Item(window, "Options").PerformClick, options =>
+            {
+                TreeView tree = AddInHarness.Find<TreeView>(options, "trvProjects");
+                tree.SelectedNode = tree.Nodes[0].Nodes["Beta"];
+                tree.ContextMenuStrip.Items["deleteToolStripMenuItem"].PerformClick();
+                AddInHarness.Find<Button>(options, "btnOk").PerformClick();
+            });
+
+            string[] mapped = { @"tfsserver\Alpha\Task", @"tfsserver\Alpha\Task (Empty)", "-", @"tfsserver\Alpha\Bug", @"tfsserver\Alpha\Bug (Empty)" };
+            Assert.Equal(mapped, m_AddIn.DropDown("New WI").Select(i => i is ToolStripSeparator ? "-" : i.Text));
+            AddInHarness.MenuItems(AddInHarness.Item(window, "NewWI"), out texts);
+            Assert.Equal(mapped, texts);
+        }
+
+        [Fact]
         public void LocateOpensAnIdOrTheOneTitleMatchListsSeveralAndTellsWhenNothingMatches()
         {
             ToolStripItem find = AddInHarness.Controls<ToolStrip>(m_AddIn.Outlook.ActiveExplorer()).Single(s => s.Name == "RALLAZO TFS").Items.OfType<ToolStripComboBox>().Single();

@@ -156,8 +156,9 @@ namespace RALLAZO.TfsOutlookAddin {
         #endregion
         #region Work item types
         /// <summary>
-        /// Built once and cached in m_WorkItemsTypes. ChangeProject does not reset it. Each mapping
-        /// gets two entries, a normal one and an empty clone, and separators go between mappings.
+        /// Built once and cached in m_WorkItemsTypes until the options dialog, where the mappings
+        /// change, closes with OK. ChangeProject does not reset it. Each mapping gets two entries,
+        /// a normal one and an empty clone, and separators go between mappings.
         /// The ribbon ids are the item indexes, and those indexes count the separators. For
         /// example, with two mappings the items are 0, 1, separator 2, then 3 and 4.
         /// </summary>
@@ -730,6 +731,13 @@ namespace RALLAZO.TfsOutlookAddin {
         private bool changeOptions() {
             if (Options.Show(this) != DialogResult.OK) {
                 return false;
+            }
+            if (m_WorkItemsTypes != null) {
+                m_WorkItemsTypes.Dispose();
+            }
+            m_WorkItemsTypes = null;
+            if (m_Ribbon != null) {
+                m_Ribbon.InvalidateControl("NewWI");
             }
             return true;
         }
