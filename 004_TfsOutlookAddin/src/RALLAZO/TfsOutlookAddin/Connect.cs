@@ -122,7 +122,7 @@ namespace RALLAZO.TfsOutlookAddin {
         /// Builds the project menu lazily. When no projects are mapped, the options dialog opens
         /// first. The menu is left null when there is a single project, since there is nothing to
         /// switch to, and callers treat a null menu as "show nothing". Each call rebuilds
-        /// m_Projects, and the previous strip is not disposed.
+        /// m_Projects and disposes the previous strip.
         /// </summary>
         private void createProjectsDropDown() {
             Dictionary<string, MappedItem> projects = Manager.MappedProjects;
@@ -145,6 +145,9 @@ namespace RALLAZO.TfsOutlookAddin {
             }
             if (projects.Count <= 1) {
                 return;
+            }
+            if (m_Projects != null) {
+                m_Projects.Dispose();
             }
             m_Projects = new ContextMenuStrip();
             foreach (MappedItem item in projects.Values) {
@@ -512,10 +515,13 @@ namespace RALLAZO.TfsOutlookAddin {
             locate(m_SearchString, false);            
         }
         /// <summary>
-        /// The search runs on each change, before the text is stored for Locate and GetText.
+        /// The search runs on each change, before the text is stored for Locate and GetText, and is
+        /// skipped when the text is empty.
         /// </summary>
         public void Find_OnChange(IRibbonControl control, string text) {
-            locateWI(text);
+            if (!string.IsNullOrEmpty(text)) {
+                locateWI(text);
+            }
             m_SearchString = text;
         }
         public string Find_GetText(IRibbonControl control) {
@@ -572,6 +578,9 @@ namespace RALLAZO.TfsOutlookAddin {
         /// callbacks again.
         /// </summary>
         public void ChangeProject(MappedItem prevProject, MappedItem newProject) {
+            if (m_StoredQueries != null) {
+                m_StoredQueries.Dispose();
+            }
             m_StoredQueries = null;
             if (newProject != null) {
                 m_SelectProject.Caption = newProject.ToProjectString();
@@ -809,8 +818,10 @@ namespace RALLAZO.TfsOutlookAddin {
         }
         /// <summary>
         /// Saves each attachment into a per-work-item folder and attaches the copy. checkFileName
-        /// keeps only the final name segment. An attachment is skipped when its resolved directory
-        /// differs from the folder, which rules out names that would write elsewhere.
+        /// keeps only the final name segment, and a name already saved from this mail gets a number
+        /// prefix, as in "1_image.png", so both files are kept. An attachment is skipped when its
+        /// resolved directory differs from the folder, which rules out names that would write
+        /// elsewhere.
         /// </summary>
         private void transferAttachments(Outlook.MailItem itemMail, WorkItem newItem, string wiKey) {
             if ((itemMail == null) || (newItem == null) || (itemMail.Attachments == null) || (itemMail.Attachments.Count == 0)) {
@@ -822,6 +833,9 @@ namespace RALLAZO.TfsOutlookAddin {
             string filePath;
             foreach (Outlook.Attachment attachment in itemMail.Attachments) {
                 filePath = wiPath + checkFileName(attachment.FileName);
+                for (int number = 1; System.IO.File.Exists(filePath); number++) {
+                    filePath = wiPath + number + "_" + checkFileName(attachment.FileName);
+                }
                 string fileDirectory = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(filePath));
                 if (!string.Equals(fileDirectory, wiFullPath, StringComparison.OrdinalIgnoreCase)) {
                     continue;
