@@ -242,12 +242,14 @@ namespace TfsOutlookAddin
             // A null subPath targets the base key itself. Otherwise subPath is one level below it.
             string pathToOpen = (subPath == null) ? Resource.RegKeyBase : (Resource.RegKeyBase+"\\"+subPath);
 
-            RegistryKey regsubKey = Registry.CurrentUser.OpenSubKey(pathToOpen, false);
-            object regValue = null;
-            if (regsubKey != null)
+            using (RegistryKey regsubKey = Registry.CurrentUser.OpenSubKey(pathToOpen, false))
             {
-                if ( (regValue = regsubKey.GetValue(key)) != null)
-                    return regValue.ToString();
+                object regValue = null;
+                if (regsubKey != null)
+                {
+                    if ( (regValue = regsubKey.GetValue(key)) != null)
+                        return regValue.ToString();
+                }
             }
 
             return null;
@@ -264,7 +266,10 @@ namespace TfsOutlookAddin
             if( regKey == null )
                 regKey = Registry.CurrentUser.CreateSubKey(pathToOpen);
 
-            regKey.SetValue(key, val );
+            using (regKey)
+            {
+                regKey.SetValue(key, val );
+            }
 
             
         }

@@ -201,13 +201,11 @@ namespace TfsOutlookAddin
         }
 
         /// <summary>
-        /// The hash also mixes in Subject, Body and UseHtmlBody, so two objects that are Equal can
-        /// still hash differently. Any null string field throws NullReferenceException here.
+        /// Hashes ToString(), as Equals compares it, so two objects that are Equal hash the same.
         /// </summary>
         public override int GetHashCode()
         {
- 	         return m_ServerName.GetHashCode() ^ m_Project.GetHashCode() ^ m_WorkItemType.GetHashCode() ^ 
-                    m_Subject.GetHashCode() ^ m_Body.GetHashCode() ^ m_UseHtmlBody.GetHashCode();
+ 	         return ToString().GetHashCode();
         }
 
         /// <summary>

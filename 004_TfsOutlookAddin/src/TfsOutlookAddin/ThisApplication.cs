@@ -519,9 +519,11 @@ namespace TfsOutlookAddin
             if (bar.FindControl(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing,
                                  Type.Missing) != null)
             {
-                foreach (CommandBarControl ctrl in bar.Controls)
+                // Deleted from the last one back, so the deletions do not shift the controls
+                // still to delete (the collection counts from 1).
+                for (int index = bar.Controls.Count; index >= 1; index--)
                 {
-                    ctrl.Delete(false);
+                    bar.Controls[index].Delete(false);
                 }
             }
 
@@ -607,9 +609,11 @@ namespace TfsOutlookAddin
             if (bar.FindControl(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing,
                                  Type.Missing) != null)
             {
-                foreach (CommandBarControl ctrl in bar.Controls)
+                // Deleted from the last one back, so the deletions do not shift the controls
+                // still to delete (the collection counts from 1).
+                for (int index = bar.Controls.Count; index >= 1; index--)
                 {
-                    ctrl.Delete(false);
+                    bar.Controls[index].Delete(false);
                 }
             }
 

@@ -136,8 +136,9 @@ namespace TfsOutlookAddin
 		private string ConvertQueryStringParameters(StoredQuery query)
 		{
 			string result = query.QueryText;
-			string projectName = string.Format("'{0}'", query.Project.Name);
-			string currentUser = string.Format("'{0}'", TFSHelper.GetCurrentUserDisplayName(query.Project.Store));
+			// A single quote in a name is doubled, the WIQL escape inside a quoted literal.
+			string projectName = string.Format("'{0}'", query.Project.Name.Replace("'", "''"));
+			string currentUser = string.Format("'{0}'", TFSHelper.GetCurrentUserDisplayName(query.Project.Store).Replace("'", "''"));
 
 			// The whole query text, including string literals and the inserted names, ends up
 			// lower-case. For example, "@Me" becomes the current user's display name in single
@@ -292,7 +293,7 @@ namespace TfsOutlookAddin
 					for(int columnIndex =0;columnIndex < columnsCount;columnIndex++)
 				{
 						DataGridViewCell cell = m_wirg.Rows[rowIndex].Cells[columnIndex];
-						string cellValue = cell.Value.ToString().ToLowerInvariant();
+						string cellValue = Convert.ToString(cell.Value).ToLowerInvariant();
 						if (cellValue.Contains(searchingString))
 						{
 						searchIsPositive = true;
@@ -348,7 +349,7 @@ namespace TfsOutlookAddin
 						isBeginOfSearch = false;
 
 					DataGridViewCell cell = m_wirg.Rows[indexRow].Cells[indexColumn];
-					string cellValue = cell.Value.ToString().ToLowerInvariant();
+					string cellValue = Convert.ToString(cell.Value).ToLowerInvariant();
 					if (cellValue.Contains(searchingString))
 					{
 						searchIsPositive = true;
