@@ -452,7 +452,9 @@ namespace TfsOutlookAddin
 			ResultListHtmlMaker maker = new ResultListHtmlMaker(m_wirg.WorkItemCollection, m_wirg.ResultOptions.DisplayFields, this.Text);
 			string documentText = maker.GetHtml();
 
+			// The browser is released with the window.
 			WebBrowser webBrowser = new WebBrowser();
+			this.Disposed += delegate { webBrowser.Dispose(); };
 			webBrowser.DocumentCompleted += webBrowser_DocumentCompleted;
 			// Printing waits for DocumentCompleted because the print dialog needs the loaded
 			// document.
