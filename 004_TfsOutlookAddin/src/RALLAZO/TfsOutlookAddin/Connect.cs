@@ -832,9 +832,10 @@ namespace RALLAZO.TfsOutlookAddin {
             string wiFullPath = System.IO.Path.GetFullPath(wiPath).TrimEnd(System.IO.Path.DirectorySeparatorChar);
             string filePath;
             foreach (Outlook.Attachment attachment in itemMail.Attachments) {
-                filePath = wiPath + checkFileName(attachment.FileName);
+                string fileName = checkFileName(attachment.FileName);
+                filePath = wiPath + fileName;
                 for (int number = 1; System.IO.File.Exists(filePath); number++) {
-                    filePath = wiPath + number + "_" + checkFileName(attachment.FileName);
+                    filePath = wiPath + number + "_" + fileName;
                 }
                 string fileDirectory = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(filePath));
                 if (!string.Equals(fileDirectory, wiFullPath, StringComparison.OrdinalIgnoreCase)) {
