@@ -21,8 +21,7 @@ namespace RALLAZO.Infrastructures {
             // GetSystemTime fills the structure with UTC, not local time.
             SafeNativeMethods.GetSystemTime(ref gmtTime);
 
-            DateTime dt = new DateTime(gmtTime.wYear, gmtTime.wMonth, gmtTime.wDay, (gmtTime.wHour + GMT_PLUS) % 24, gmtTime.wMinute, gmtTime.wSecond, gmtTime.wMilliseconds);
-            return dt;
+            return new DateTime(gmtTime.wYear, gmtTime.wMonth, gmtTime.wDay, (gmtTime.wHour + GMT_PLUS) % 24, gmtTime.wMinute, gmtTime.wSecond, gmtTime.wMilliseconds);
         }
 
         /// <summary>

@@ -29,9 +29,8 @@ namespace RALLAZO.Infrastructures {
             string outputRemote = ExecuteRemoteExecute(machineName);
             // The output file lies next to the command. For example, C:\tools\app.exe gives
             // C:\tools\WarehouseRemoteExecute.txt.
-            string batchFile = Path.Combine(Path.GetDirectoryName(command), "WarehouseRemoteExecute.txt");
-            string output = ReadRemoteFile(batchFile, machineName);
-            return output;
+            string outputFile = Path.Combine(Path.GetDirectoryName(command), "WarehouseRemoteExecute.txt");
+            return ReadRemoteFile(outputFile, machineName);
         }
 
         /// <summary>
@@ -85,13 +84,13 @@ namespace RALLAZO.Infrastructures {
             psi.RedirectStandardOutput = true;
 
             Process p = null;
-            string text = string.Empty;
+            string output = string.Empty;
 
             try {
                 p = Process.Start(psi);
                 // Reading to the end before waiting prevents a deadlock when the child fills the
                 // output pipe.
-                text = p.StandardOutput.ReadToEnd();
+                output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
             } finally {
                 // The process is killed only when the read or the wait threw before it exited.
@@ -102,15 +101,14 @@ namespace RALLAZO.Infrastructures {
                     p.Dispose();
                 }
             }
-            return text;
+            return output;
         }
         #endregion Public members
 
         #region Private members
         private static string ExecuteRemoteExecute(string machineName) {
             string args = string.Format(CultureInfo.InvariantCulture, "/c {0} RemoteExecute.bat", machineName);
-            string resultString = ExecuteUtility("RE.exe", args, Environment.CurrentDirectory);
-            return resultString;
+            return ExecuteUtility("RE.exe", args, Environment.CurrentDirectory);
         }
 
         private static void CreateBatchFile(string command, string arguments) {

@@ -242,8 +242,7 @@ namespace RALLAZO.Infrastructures
             // is then empty rather than null.
             if (parentNode == null || !parentNode.HasChildren) return null;
 
-            XPathNodeIterator childElements = parentNode.SelectChildren(XPathNodeType.Element);
-            return childElements;
+            return parentNode.SelectChildren(XPathNodeType.Element);
         }
     }
 }
