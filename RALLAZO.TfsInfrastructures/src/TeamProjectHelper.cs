@@ -56,7 +56,7 @@ namespace RALLAZO.TfsInfrastructures
         private Project m_Project;                          // in the form of 'teamProjectCollection/project_name'
         private ICommonStructureService m_CommonStructureService;
         private IGroupSecurityService m_GroupSecurityService;
-        private IAuthorizationService m_AuthenticationService;
+        private IAuthorizationService m_AuthorizationService;
         
         #endregion
 
@@ -108,15 +108,15 @@ namespace RALLAZO.TfsInfrastructures
             }
         }
 
-        private IAuthorizationService AuthenticationService
+        private IAuthorizationService AuthorizationService
         {
             get
             {
-                if (m_AuthenticationService == null)
-                    m_AuthenticationService =
+                if (m_AuthorizationService == null)
+                    m_AuthorizationService =
                             (IAuthorizationService)m_Server.GetService(typeof(IAuthorizationService));
 
-                return m_AuthenticationService;
+                return m_AuthorizationService;
             }
         }
 
@@ -265,7 +265,7 @@ namespace RALLAZO.TfsInfrastructures
         /// </summary>
         public List<RALLAZO.TfsInterfaces.Node> GetAreaPathPermissions(Identity id)
         {
-            List<RALLAZO.TfsInterfaces.Node> actionIds = new List<RALLAZO.TfsInterfaces.Node>();
+            List<RALLAZO.TfsInterfaces.Node> nodes = new List<RALLAZO.TfsInterfaces.Node>();
 
             foreach (Microsoft.TeamFoundation.WorkItemTracking.Client.Node child in m_Project.AreaRootNodes)
             {
@@ -288,14 +288,14 @@ namespace RALLAZO.TfsInfrastructures
                     // are skipped rather than reported empty.
                     if (String.IsNullOrEmpty(node.Path) || String.IsNullOrEmpty(areaPathUri)) continue;
 
-                    List<AccessControlEntry> list = getNodePermissions(areaPathUri, id.Sid);
+                    List<AccessControlEntry> entries = getNodePermissions(areaPathUri, id.Sid);
 
-                    CopyAccessControlList(list, node.Permissions);
-                    if (node.Permissions.Count > 0) actionIds.Add(node);
+                    CopyAccessControlList(entries, node.Permissions);
+                    if (node.Permissions.Count > 0) nodes.Add(node);
                 }
             }
 
-            return actionIds;
+            return nodes;
         }
 
         /// <param name="id">
@@ -306,7 +306,7 @@ namespace RALLAZO.TfsInfrastructures
         {
             if (id == null) return;
             // Same inversion as grantPermission: allow = false writes a deny entry.
-            AuthenticationService.AddAccessControlEntry(STR_NAMESPACE, new AccessControlEntry(permission, id.Sid, !allow));
+            AuthorizationService.AddAccessControlEntry(STR_NAMESPACE, new AccessControlEntry(permission, id.Sid, !allow));
         }
 
         public void RemoveGlobalPermission(Identity id, String permission)
@@ -435,8 +435,7 @@ namespace RALLAZO.TfsInfrastructures
 
             using (WaitCursor wc = new WaitCursor())
             {
-                Identity id = this.getIdentity(selections[0]);
-                return id;
+                return this.getIdentity(selections[0]);
             }
         }
 
@@ -548,8 +547,7 @@ namespace RALLAZO.TfsInfrastructures
             }
 
             // Returns the SID of the new group, scoped to the current project.
-            String groupSid = GroupSecurityService.CreateApplicationGroup(m_Project.Uri.AbsoluteUri, groupName, description);
-            return groupSid;
+            return GroupSecurityService.CreateApplicationGroup(m_Project.Uri.AbsoluteUri, groupName, description);
         }
 
         public void DeleteGroup(String groupName)
@@ -630,15 +628,15 @@ namespace RALLAZO.TfsInfrastructures
         {
             // Project groups come first, then server-level groups, one row each in the "Group"
             // column.
-            Identity[] members = this.GetGroups(true);
-            if (members == null) return null;
+            Identity[] groups = this.GetGroups(true);
+            if (groups == null) return null;
 
             DataSet ds = new DataSet();
             ds.Locale = CultureInfo.InvariantCulture;
             ds.Tables.Add("Groups");
 
             ds.Tables[0].Columns.Add("Group");
-            foreach (Identity id in members)
+            foreach (Identity id in groups)
             {
                 ds.Tables[0].Rows.Add(new Object[] { id.DisplayName });
             }
@@ -699,9 +697,7 @@ namespace RALLAZO.TfsInfrastructures
         /// </summary>
         public Identity GetMemberIdentity(String userName)
         {
-            Identity id = GroupSecurityService.ReadIdentity(SearchFactor.AccountName, userName, QueryMembership.Direct);
-
-            return id;
+            return GroupSecurityService.ReadIdentity(SearchFactor.AccountName, userName, QueryMembership.Direct);
         }
 
         #region Private Methods.
@@ -922,9 +918,9 @@ namespace RALLAZO.TfsInfrastructures
 
             if (!root.HasChildNodes) return null;
 
-            foreach (Node rootNode in root.ChildNodes)
+            foreach (Node childNode in root.ChildNodes)
             {
-                Node node = findNode(rootNode, nodeUri);
+                Node node = findNode(childNode, nodeUri);
                 if (node != null) return node;
             }
 
@@ -939,10 +935,10 @@ namespace RALLAZO.TfsInfrastructures
         private void importNodes(XPathNavigator node, String parentUri, Dictionary<String, String> mapping)
         {
             String name = node.GetAttribute("Name", String.Empty);
-            String areaPathUri = CommonStructureService.CreateNode(name, parentUri);
+            String nodeUri = CommonStructureService.CreateNode(name, parentUri);
 
             // Reread so the map stores the URI in the form the service reports.
-            NodeInfo nodeInfo = CommonStructureService.GetNode(areaPathUri);
+            NodeInfo nodeInfo = CommonStructureService.GetNode(nodeUri);
             String id = node.GetAttribute("Id", String.Empty);
             mapping.Add(id, nodeInfo.Uri);
 
@@ -951,7 +947,7 @@ namespace RALLAZO.TfsInfrastructures
             node.MoveToFirstChild();
             do
             {
-                importNodes(node, areaPathUri, mapping);
+                importNodes(node, nodeUri, mapping);
 
             } while (node.MoveToNext(XPathNodeType.Element));
 
@@ -1042,8 +1038,7 @@ namespace RALLAZO.TfsInfrastructures
             if (group != null) return group;
 
             //Search in Server level.
-            group = getGroup(groupName, null);
-            return group;
+            return getGroup(groupName, null);
         }
 
         /// <summary>
@@ -1098,11 +1093,11 @@ namespace RALLAZO.TfsInfrastructures
         private Identity checkGroupFull(String groupName)
         {
             //Gets the members of the everyone application group, which will include application groups.
-            Identity loggedinIdentity = GroupSecurityService.ReadIdentity(SearchFactor.EveryoneApplicationGroup, string.Empty, QueryMembership.Direct);
-            if (loggedinIdentity == null) return null;
+            Identity everyoneGroup = GroupSecurityService.ReadIdentity(SearchFactor.EveryoneApplicationGroup, string.Empty, QueryMembership.Direct);
+            if (everyoneGroup == null) return null;
 
             // Cycle through each group to group the existing groups.
-            foreach (String groupSid in loggedinIdentity.Members)
+            foreach (String groupSid in everyoneGroup.Members)
             {
                 Identity applicationGroup =
                     GroupSecurityService.ReadIdentity(SearchFactor.Sid, groupSid, QueryMembership.Direct);
@@ -1123,7 +1118,7 @@ namespace RALLAZO.TfsInfrastructures
         {
             // Returns the first entry matching both the action and the SID, whether it allows or
             // denies. Both comparisons ignore case.
-            AccessControlEntry[] entries = AuthenticationService.ReadAccessControlList(uri);
+            AccessControlEntry[] entries = AuthorizationService.ReadAccessControlList(uri);
             foreach (AccessControlEntry entry in entries)
             {
                 if (String.Compare(entry.ActionId, permission, true, CultureInfo.InvariantCulture) != 0) continue;
@@ -1142,12 +1137,12 @@ namespace RALLAZO.TfsInfrastructures
         {
             AccessControlEntry acl = getACL(uri, sid, permission);
             if (acl == null) return;
-            AuthenticationService.RemoveAccessControlEntry(uri, acl);
+            AuthorizationService.RemoveAccessControlEntry(uri, acl);
         }
 
         private void grantPermission(String Uri, String Sid, String permission, Boolean allow)
         {
-            AuthenticationService.AddAccessControlEntry(Uri, new AccessControlEntry(
+            AuthorizationService.AddAccessControlEntry(Uri, new AccessControlEntry(
                                                                    permission, Sid, !allow));
         }
 
@@ -1158,8 +1153,7 @@ namespace RALLAZO.TfsInfrastructures
         {
             if (String.IsNullOrEmpty(nodePath)) return null;
 
-            NodeInfo node = CommonStructureService.GetNodeFromPath(nodePath);
-            return node;
+            return CommonStructureService.GetNodeFromPath(nodePath);
         }
 
         /// <summary>
@@ -1177,15 +1171,15 @@ namespace RALLAZO.TfsInfrastructures
         /// </summary>
         private List<AccessControlEntry> getNodePermissions(String uri, String sid)
         {
-            List<AccessControlEntry> actionIds = new List<AccessControlEntry>();
+            List<AccessControlEntry> permissions = new List<AccessControlEntry>();
 
-            AccessControlEntry[] entries = AuthenticationService.ReadAccessControlList(uri);
+            AccessControlEntry[] entries = AuthorizationService.ReadAccessControlList(uri);
             foreach (AccessControlEntry entry in entries)
             {
-                if (String.Compare(entry.Sid, sid, true, CultureInfo.InvariantCulture) == 0) actionIds.Add(entry);
+                if (String.Compare(entry.Sid, sid, true, CultureInfo.InvariantCulture) == 0) permissions.Add(entry);
             }
 
-            return actionIds;
+            return permissions;
         }
 
         #region Static Methods.
@@ -1501,9 +1495,7 @@ namespace RALLAZO.TfsInfrastructures
         public static DataSet ExportMembers(String serverName, String teamProjectName, String groupName)
         {
             TeamProjectHelper helper = new TeamProjectHelper(serverName, teamProjectName);
-            DataSet ds = helper.ExportMembers(groupName);
-
-            return ds;
+            return helper.ExportMembers(groupName);
         }
         #endregion
         #endregion
@@ -1512,8 +1504,7 @@ namespace RALLAZO.TfsInfrastructures
         public static DataSet GetGroups(String serverName, String teamProjectName)
         {
             TeamProjectHelper h = new TeamProjectHelper(serverName, teamProjectName);
-            DataSet ds = h.GetGroups();
-            return ds;
+            return h.GetGroups();
         }
         #endregion GetGroups Methods.
 
@@ -1587,17 +1578,14 @@ namespace RALLAZO.TfsInfrastructures
             }
 
             ICommonStructureService css = getCommonStructureService(teamFoundationServerUri);
-            ProjectInfo[] projectInfos = css.ListAllProjects();
-            return projectInfos;
+            return css.ListAllProjects();
         }
 
         private static ICommonStructureService getCommonStructureService(String teamFoundationServerUri)
         {
             TeamFoundationServer server = TfsServerHelper.GetServer(teamFoundationServerUri);
-            ICommonStructureService css = (ICommonStructureService)
+            return (ICommonStructureService)
                 server.GetService(typeof(ICommonStructureService));
-
-            return css;
         }
 
         /// <summary>
@@ -1718,7 +1706,6 @@ namespace RALLAZO.TfsInfrastructures
         /// </summary>
         internal static Project GetTeamProject(WorkItemStore store, String teamProjectName)
         {
-            Project teamProject;
             if (String.IsNullOrEmpty(teamProjectName))
             {
                 throw new ArgumentException(
@@ -1730,9 +1717,7 @@ namespace RALLAZO.TfsInfrastructures
                 throw new TfsUtilitiesException(
                     TfsInfrastructures.ErrorTeamProjectCannotBeFound + teamProjectName);
             }
-            teamProject = store.Projects[teamProjectName];
-
-            return teamProject;
+            return store.Projects[teamProjectName];
         }
 
         internal static void GetTeamProject(String serverName, String teamProjectName,
