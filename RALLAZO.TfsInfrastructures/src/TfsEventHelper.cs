@@ -98,9 +98,7 @@ namespace RALLAZO.TfsInfrastructures
 			di.Type = deliveryType;
 			// The subscription tag joins project and event type with a colon, so project "Proj"
 			// and event "Evt" give "Proj:Evt".
-			int eventsubid = ies.SubscribeEvent(userId, eventType, filterExpression, di, teamProject + ":" + eventType);
-
-			return eventsubid;
+			return ies.SubscribeEvent(userId, eventType, filterExpression, di, teamProject + ":" + eventType);
 		}
 
 		/// <summary>
@@ -110,9 +108,7 @@ namespace RALLAZO.TfsInfrastructures
 		private static IEventService getEventServiceProxy(string serverName)
 		{
 			TeamFoundationServer tfs = TfsServerHelper.GetServer(serverName);
-			IEventService ies = (IEventService)tfs.GetService(typeof(IEventService));
-
-			return ies;
+			return (IEventService)tfs.GetService(typeof(IEventService));
 		}
 
 		#region Private instance fields

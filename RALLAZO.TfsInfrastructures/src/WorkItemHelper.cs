@@ -280,14 +280,12 @@ namespace RALLAZO.TfsInfrastructures
 
 		internal WorkItem GetWorkItem(int id)
 		{
-			WorkItem workItem = store.GetWorkItem(id);
-			return workItem;
+			return store.GetWorkItem(id);
 		}
 
 		internal WorkItem GetWorkItem(int id, int revision)
 		{
-			WorkItem workItem = store.GetWorkItem(id, revision);
-			return workItem;
+			return store.GetWorkItem(id, revision);
 		}
 
 		internal WorkItem CreateWorkItem(string workingItemType)
@@ -295,17 +293,13 @@ namespace RALLAZO.TfsInfrastructures
 			insureProject();
             WorkItemType type = teamProject.WorkItemTypes[workingItemType];
 
-			WorkItem workItem = type.NewWorkItem();
-
-			return workItem;
+			return type.NewWorkItem();
 		}
 
 		internal StoredQueryCollection GetStoredQueries()
 		{
 			insureProject();
-			StoredQueryCollection queries = teamProject.StoredQueries;
-
-			return queries;
+			return teamProject.StoredQueries;
 		}
 
 		#endregion
@@ -357,9 +351,7 @@ namespace RALLAZO.TfsInfrastructures
 		{
 			WorkItemCollection items = GetWorkItems(serverName, wiql);
 			
-			Collection<WorkItemData> result = convertWorkItems(items);
-
-			return result;
+			return convertWorkItems(items);
 		}
 
 		/// <summary>
@@ -372,9 +364,7 @@ namespace RALLAZO.TfsInfrastructures
 		{
 			WorkItemCollection items = GetWorkItems(serverName, teamProjectName, storedQueryName);
 			
-			Collection<WorkItemData> result = convertWorkItems(items);
-
-			return result;
+			return convertWorkItems(items);
 		}
 
 		/// <summary>
@@ -389,9 +379,7 @@ namespace RALLAZO.TfsInfrastructures
 		public static WorkItemData Create(string teamFoundationServerUri, string teamProjectName, string type, Dictionary<string, string> fieldList, bool save)
 		{
 			WorkItem workItem = CreateWorkItem(teamFoundationServerUri, teamProjectName, type, fieldList, save);
-			WorkItemData result = convertWorkItem(workItem);
-
-			return result;
+			return convertWorkItem(workItem);
 		}
 
 		/// <summary>
@@ -404,9 +392,7 @@ namespace RALLAZO.TfsInfrastructures
 		{
 			WorkItem workItem = GetLastModifiedWorkItem(teamFoundationServerUri, teamProjectName);
 			if (workItem == null) return null;
-			WorkItemData result = convertWorkItem(workItem);
-
-			return result;
+			return convertWorkItem(workItem);
 		}
 
 		public static void ExportItems(string teamServer, string filter, string outputFile, string attachmentsBaseDirectory)
@@ -646,8 +632,7 @@ namespace RALLAZO.TfsInfrastructures
             // Get Team Foundation Server
 			TeamFoundationServer server = TfsServerHelper.GetServer(serverName);
 
-			WorkItemStore store = new WorkItemStore( server );
-			return store;
+			return new WorkItemStore( server );
 		}
 
 		/// <summary>
