@@ -41,15 +41,13 @@ namespace RALLAZO.TfsInfrastructures
         private static BuildStore getStore(string teamFoundationServerUri)
         {
             TeamFoundationServer tfs = TfsServerHelper.GetServer(teamFoundationServerUri);
-            var store = (BuildStore)tfs.GetService(typeof(BuildStore));
-            return store;
+            return (BuildStore)tfs.GetService(typeof(BuildStore));
         }
 
         private static BuildController getController(string teamFoundationServerUri)
         {
             TeamFoundationServer teamFoundationServer = TfsServerHelper.GetServer(teamFoundationServerUri);
-            var controller = (BuildController)teamFoundationServer.GetService(typeof(BuildController));
-            return controller;
+            return (BuildController)teamFoundationServer.GetService(typeof(BuildController));
         }
 
         // ReSharper disable UnusedParameter.Local

@@ -68,8 +68,7 @@ namespace RALLAZO.TfsInfrastructures
 		private static IRegistration GetRegistrationProxy(string teamFoundationServerURL)
 		{
 			TeamFoundationServer teamFoundationServer = TeamFoundationServerFactory.GetServer(teamFoundationServerURL);
-			IRegistration retVal = (IRegistration)teamFoundationServer.GetService(typeof(IRegistration));
-			return retVal;
+			return (IRegistration)teamFoundationServer.GetService(typeof(IRegistration));
 		}
 
 		#region Public Methods

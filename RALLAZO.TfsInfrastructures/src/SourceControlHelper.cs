@@ -170,8 +170,7 @@ namespace RALLAZO.TfsInfrastructures
       string[] users = new string[] { helper.GetFullName(id) };
       VersionControlServer vcs = (VersionControlServer)helper.Server.GetService(typeof(VersionControlServer));
       ItemSecurity[] result = vcs.GetPermissions(users, items, RecursionType.Full);
-      List<Node> nodeList = getResult(result);
-      return nodeList;
+      return getResult(result);
     }
 
 
@@ -195,7 +194,7 @@ namespace RALLAZO.TfsInfrastructures
     public static string ConvertToSourceControlPath(string path)
     {
       if (string.IsNullOrEmpty(path))
-        throw new ArgumentException(Properties.TfsInfrastructures.ErrorArgumentCannotBeNullOrEmpty, "path");
+        throw new ArgumentException(TfsInfrastructures.ErrorArgumentCannotBeNullOrEmpty, "path");
       return path.Replace(Path.DirectorySeparatorChar, SOURCE_CONTROL_DIRECTORY_SEPERATOR_CHAR);
     }
 
@@ -218,8 +217,7 @@ namespace RALLAZO.TfsInfrastructures
       if (res == false)
         return null;
 
-      SecurityChange[] result = vcs.SetPermissions(changeArray);
-      return result;
+      return vcs.SetPermissions(changeArray);
     }
 
 
@@ -231,8 +229,7 @@ namespace RALLAZO.TfsInfrastructures
       // Global permissions are keyed on the root "$/". Unlike SetPermissions, null arguments are
       // not guarded.
       permissionsChangeEntry(permissions, STR_SCC_ROOT_NODE, member, changeArray, 0);
-      PermissionChange[] result = vcs.SetGlobalPermissions(changeArray);
-      return result;
+      return vcs.SetGlobalPermissions(changeArray);
     }
 
 
@@ -284,7 +281,7 @@ namespace RALLAZO.TfsInfrastructures
     private static Workspace GetWorkspace(string workspaceLocalPath)
     {
       if (string.IsNullOrEmpty(workspaceLocalPath))
-        throw new ArgumentException(Properties.TfsInfrastructures.ErrorArgumentCannotBeNullOrEmpty, "workspaceLocalPath");
+        throw new ArgumentException(TfsInfrastructures.ErrorArgumentCannotBeNullOrEmpty, "workspaceLocalPath");
       WorkspaceInfo workspaceInfo = Workstation.Current.GetLocalWorkspaceInfo(workspaceLocalPath);
       return getWorkspace(workspaceInfo);
     }
@@ -304,9 +301,9 @@ namespace RALLAZO.TfsInfrastructures
     private static Workspace GetWorkspace(string workspaceName, string workspaceOwner)
     {
       if (string.IsNullOrEmpty(workspaceName))
-        throw new ArgumentException(Properties.TfsInfrastructures.ErrorArgumentCannotBeNullOrEmpty, "workspaceName");
+        throw new ArgumentException(TfsInfrastructures.ErrorArgumentCannotBeNullOrEmpty, "workspaceName");
       if (string.IsNullOrEmpty(workspaceOwner))
-        throw new ArgumentException(Properties.TfsInfrastructures.ErrorArgumentCannotBeNullOrEmpty, "workspaceOwner");
+        throw new ArgumentException(TfsInfrastructures.ErrorArgumentCannotBeNullOrEmpty, "workspaceOwner");
       WorkspaceInfo[] workspaceInfoArray = Workstation.Current.GetAllLocalWorkspaceInfo();
       foreach (WorkspaceInfo workspace in workspaceInfoArray)
         if (workspace.Name.Equals(workspaceName, StringComparison.CurrentCultureIgnoreCase) &&
@@ -414,7 +411,7 @@ namespace RALLAZO.TfsInfrastructures
       }
       if (string.IsNullOrEmpty(localPath))
       {
-        throw new ArgumentException(Properties.TfsInfrastructures.ErrorArgumentCannotBeNullOrEmpty, "localPath");
+        throw new ArgumentException(TfsInfrastructures.ErrorArgumentCannotBeNullOrEmpty, "localPath");
       }
 
       retVal = workspace.Get(new string[] { localPath }, versionSpec, recursionType, getOptions);
@@ -428,8 +425,8 @@ namespace RALLAZO.TfsInfrastructures
     private static void Log(GetStatus gs)
     {
       // This logs the summary counts first, then each failure with its server path.
-      LogHelper.Log(string.Format(CultureInfo.InvariantCulture, Properties.TfsInfrastructures.TextGetStatusNoAction, gs.NoActionNeeded, gs.HaveResolvableWarnings));
-      LogHelper.Log(string.Format(CultureInfo.InvariantCulture, Properties.TfsInfrastructures.TextGetStatus, gs.NumOperations, gs.NumWarnings, gs.NumConflicts, gs.NumFailures));
+      LogHelper.Log(string.Format(CultureInfo.InvariantCulture, TfsInfrastructures.TextGetStatusNoAction, gs.NoActionNeeded, gs.HaveResolvableWarnings));
+      LogHelper.Log(string.Format(CultureInfo.InvariantCulture, TfsInfrastructures.TextGetStatus, gs.NumOperations, gs.NumWarnings, gs.NumConflicts, gs.NumFailures));
 
       // print out all of the failures
       foreach (Failure failure in gs.GetFailures())
@@ -447,7 +444,7 @@ namespace RALLAZO.TfsInfrastructures
       if (workspace == null)
         throw new ArgumentNullException("workspace");
       if (string.IsNullOrEmpty(localPath))
-        throw new ArgumentException(Properties.TfsInfrastructures.ErrorArgumentCannotBeNullOrEmpty, "localPath");
+        throw new ArgumentException(TfsInfrastructures.ErrorArgumentCannotBeNullOrEmpty, "localPath");
       // Returns the number of items pended for edit, with no lock taken.
       return workspace.PendEdit(new string[] { localPath }, recursionType, null, LockLevel.None);
     }
@@ -467,7 +464,7 @@ namespace RALLAZO.TfsInfrastructures
       }
       if (string.IsNullOrEmpty(localPath))
       {
-        throw new ArgumentException(Properties.TfsInfrastructures.ErrorArgumentCannotBeNullOrEmpty, "localPath");
+        throw new ArgumentException(TfsInfrastructures.ErrorArgumentCannotBeNullOrEmpty, "localPath");
       }
 
       int retVal = workspace.PendAdd(new string[] { localPath }, isRecursive, fileType, LockLevel.None);
@@ -490,7 +487,7 @@ namespace RALLAZO.TfsInfrastructures
       }
       if (string.IsNullOrEmpty(localPath))
       {
-        throw new ArgumentException(Properties.TfsInfrastructures.ErrorArgumentCannotBeNullOrEmpty, "localPath");
+        throw new ArgumentException(TfsInfrastructures.ErrorArgumentCannotBeNullOrEmpty, "localPath");
       }
 
       int retVal = workspace.PendDelete(new string[] { localPath }, recursionType, LockLevel.None);

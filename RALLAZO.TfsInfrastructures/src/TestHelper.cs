@@ -321,9 +321,7 @@ namespace RALLAZO.TfsInfrastructures
 
 			string mstestPath = Path.Combine(Infrastructures.RemoteExecute.GetVSInstallPath(), "mstest.exe");
 
-			string result = Infrastructures.RemoteExecute.ExecuteUtility(mstestPath, args, workingDirectory);
-			
-			return result;
+			return Infrastructures.RemoteExecute.ExecuteUtility(mstestPath, args, workingDirectory);
 		}
 
 		/// <summary>
@@ -408,8 +406,7 @@ namespace RALLAZO.TfsInfrastructures
 		public static void CreateManualTestTextFile(string name, string fileName, string content)
 		{
 			XmlDocument xDoc = new XmlDocument();
-			string templateCode = TfsInfrastructures.ManualTestTextTemplate;
-			xDoc.LoadXml(templateCode);
+			xDoc.LoadXml(TfsInfrastructures.ManualTestTextTemplate);
 
 			XmlNode manualTest = xDoc.DocumentElement.SelectSingleNode("ManualTest");
 
