@@ -153,15 +153,13 @@ namespace TfsOutlookAddin
         /// </summary>
         private CodeGroup GetCodeGroup(PolicyLevel policyLevel)
         {
-            CodeGroup codeGroup;
             foreach (CodeGroup tmpCodeGroup in policyLevel.RootCodeGroup.Children)
             {
                 // Only the direct children of the root group are checked; a group with the same
                 // name nested deeper is not found.
                 if (tmpCodeGroup.Name.CompareTo(CodeGroupName) == 0)
                 {
-                    codeGroup = tmpCodeGroup;
-                    return codeGroup;
+                    return tmpCodeGroup;
                 }
             }
             return null;

@@ -453,8 +453,7 @@ namespace RALLAZO.TfsOutlookAddin {
             if (!int.TryParse(control.Id.Substring(2), out index)) {
                 return null;
             }
-            ToolStripItem item = menu.Items[index];
-            return item;
+            return menu.Items[index];
         }
         /// <summary>
         /// Produces dynamic-menu XML for the ribbon. Each id is a prefix plus the item's index in
@@ -702,8 +701,7 @@ namespace RALLAZO.TfsOutlookAddin {
             if (!changeOptions()) {
                 return false;
             }
-            bool result = ((Manager.CurrentItem != null) && (Manager.CurrentItem.IsValid()));
-            return result;
+            return (Manager.CurrentItem != null) && (Manager.CurrentItem.IsValid());
         }
         /// <summary>
         /// An exact lookup is tried first, then a text search. Several hits open a result list, and
@@ -846,8 +844,7 @@ namespace RALLAZO.TfsOutlookAddin {
             }
         }
         private string getWIFolderPath(string wiKey) {
-            string result = m_FilesPath + wiKey + "\\";
-            return result;
+            return m_FilesPath + wiKey + "\\";
         }
         /// <summary>
         /// Forward slashes are treated as separators so that GetFileName strips path parts written
@@ -876,7 +873,7 @@ namespace RALLAZO.TfsOutlookAddin {
             } catch {
             }
             Outlook.Inspector inspector = m_Application.ActiveInspector();
-            if ((inspector != null) && ((inspector.CurrentItem is Outlook.MailItem)) && (!isExplorerCall)) {
+            if ((inspector != null) && (inspector.CurrentItem is Outlook.MailItem) && (!isExplorerCall)) {
                 result = (Outlook.MailItem)inspector.CurrentItem;
             }
             return result;

@@ -133,8 +133,7 @@ namespace RALLAZO.TfsOutlookAddin
             int id;
             if (!int.TryParse(text, out id)) return null;
 
-            WorkItem result = GetWorkItem(id);
-            return result;
+            return GetWorkItem(id);
 
         }
 
@@ -143,8 +142,7 @@ namespace RALLAZO.TfsOutlookAddin
             if (!checkWIHelper()) return null;
             // checkWIHelper has already ensured CurrentItem is not null. Single quotes are doubled
             // so a value stays inside its WIQL string literal, e.g. O'Brien becomes O''Brien.
-            WorkItemCollection result = m_WIHelper.GetWorkItems(string.Format(System.Globalization.CultureInfo.InvariantCulture, Resource.SimpleWIQuery, escapeWiqlLiteral(CurrentItem.TeamProject), escapeWiqlLiteral(text)));
-            return result;
+            return m_WIHelper.GetWorkItems(string.Format(System.Globalization.CultureInfo.InvariantCulture, Resource.SimpleWIQuery, escapeWiqlLiteral(CurrentItem.TeamProject), escapeWiqlLiteral(text)));
         }
 
         private static string escapeWiqlLiteral(string value)
@@ -226,8 +224,7 @@ namespace RALLAZO.TfsOutlookAddin
         public static WorkItem InitializeWorkItem(MappedItem item)
         {
             WorkItemHelper helper = getWIHelper(item);
-            WorkItem result = helper.CreateWorkItem(item.WorkItemType);
-            return result;
+            return helper.CreateWorkItem(item.WorkItemType);
         }
 
         public static void ShowEmptyTask(IOutlookActions outlookHelper, MappedItem item)

@@ -151,8 +151,7 @@ namespace RALLAZO.TfsOutlookAddin
             workItemCollection.SortFields.Add(fieldName, sortType);
 
             // A new ResultOptions is assigned so the grid sees the changed sort fields.
-            ResultOptions resOpt = new ResultOptions(wirg.ResultOptions.DisplayFields, sortFieldCollection);
-            wirg.ResultOptions = resOpt;
+            wirg.ResultOptions = new ResultOptions(wirg.ResultOptions.DisplayFields, sortFieldCollection);
             workItemCollection.Resort();
             wirg.WorkItemCollection = workItemCollection;
             wirg.RefreshGrid(true, true, true);

@@ -74,10 +74,10 @@ namespace RALLAZO.TfsOutlookAddin
         private void PrintHeaderRow()
         {
             // Total width of all columns, used to turn each column width into a percentage.
-            int iw = 0;
+            int totalWidth = 0;
             foreach (DisplayField field in m_fieldList)
             {
-                iw += field.Width;
+                totalWidth += field.Width;
             }
 
             m_builder.AppendLine(Resource.ExportOpenRow);
@@ -88,7 +88,7 @@ namespace RALLAZO.TfsOutlookAddin
                 // Integer division truncates, so widths 1, 1, 1 give 33% each and the row sums to
                 // 99% rather than 100%. A field list whose widths sum to zero throws
                 // DivideByZeroException here.
-                int iWidth = field.Width * 100 / iw;
+                int iWidth = field.Width * 100 / totalWidth;
                 m_builder.AppendFormat(Resource.ExportHeaderCell, iWidth, WebUtility.HtmlEncode(field.FieldName));
             }
 
