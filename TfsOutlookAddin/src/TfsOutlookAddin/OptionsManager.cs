@@ -135,9 +135,9 @@ namespace TfsOutlookAddin
             // Every subkey of the base key is treated as a project and deleted, whether or not it
             // was written by WriteData.
             string[] projectKeys = GetRegKeys();
-            foreach (string val in projectKeys)
+            foreach (string projectKey in projectKeys)
             {
-                DelRegSettings(val);
+                DelRegSettings(projectKey);
             }
 
             DelRegSettings(Resource.RegKeyDefaultProject);
@@ -162,18 +162,18 @@ namespace TfsOutlookAddin
             string useHtmlBodyMap;
             TfsProject tfsProject;
 
-            foreach (string val in projectKeys)
+            foreach (string projectKey in projectKeys)
             {
-                serverName = GetRegSettings(Resource.RegKeyServer, val);
-                projName = GetRegSettings(Resource.RegKeyProject, val);
-                subjMap = GetRegSettings(Resource.RegKeySubject, val);
-                bodyMap = GetRegSettings(Resource.RegKeyBody, val);
-                workItemTypeMap = GetRegSettings(Resource.RegKeyWorkingItemType, val);
-                useHtmlBodyMap = GetRegSettings(Resource.RegKeyUseHtmlBody, val);
+                serverName = GetRegSettings(Resource.RegKeyServer, projectKey);
+                projName = GetRegSettings(Resource.RegKeyProject, projectKey);
+                subjMap = GetRegSettings(Resource.RegKeySubject, projectKey);
+                bodyMap = GetRegSettings(Resource.RegKeyBody, projectKey);
+                workItemTypeMap = GetRegSettings(Resource.RegKeyWorkingItemType, projectKey);
+                useHtmlBodyMap = GetRegSettings(Resource.RegKeyUseHtmlBody, projectKey);
 
                 tfsProject = new TfsProject(serverName, projName, subjMap, bodyMap, workItemTypeMap, Convert.ToBoolean(useHtmlBodyMap));
                 // Subkey names are unique within one key, so Add cannot meet a duplicate here.
-                m_Projects.Add(val, tfsProject);
+                m_Projects.Add(projectKey, tfsProject);
             }
 
             // An empty or missing default leaves CurrProject null. A name with no matching subkey

@@ -36,8 +36,7 @@ namespace TfsOutlookAddin
             // The project and type names are used as indexers; an unknown name throws from the
             // client API rather than returning null.
             WorkItemType wiType = wiStore.Projects[project].WorkItemTypes[workingItemType];
-            WorkItem nWI = wiType.NewWorkItem();
-            return nWI;
+            return wiType.NewWorkItem();
         }
 
         public static WorkItem GetWorkItem(TfsProject proj, int id)
@@ -48,8 +47,7 @@ namespace TfsOutlookAddin
         public static WorkItem GetWorkItem(string server, int id)
         {
             WorkItemStore wiStore = GetWorkItemStore(server);
-            WorkItem wi = wiStore.GetWorkItem(id);
-            return wi;
+            return wiStore.GetWorkItem(id);
         }
 
         public static string[] GetAvailableWorkItemTypes(string server, string project)
@@ -57,14 +55,14 @@ namespace TfsOutlookAddin
             WorkItemStore wiStore = GetWorkItemStore(server);
             // The array is sized from Count before the loop, so it assumes the collection does not
             // change between this read and the enumeration.
-            string[] an = new string[wiStore.Projects[project].WorkItemTypes.Count];
+            string[] names = new string[wiStore.Projects[project].WorkItemTypes.Count];
             int i = 0;
             foreach (WorkItemType type in wiStore.Projects[project].WorkItemTypes)
             {
-                an[i] = type.Name;
+                names[i] = type.Name;
                 i++;
             }
-            return an;
+            return names;
         }
 
         public static string[] GetAvailableFields(TfsProject proj)
@@ -76,14 +74,14 @@ namespace TfsOutlookAddin
         {
             WorkItemStore wiStore = GetWorkItemStore(server);
             WorkItemType wiType = wiStore.Projects[project].WorkItemTypes[workingItemType];
-            string[] an = new string[wiType.FieldDefinitions.Count];
+            string[] names = new string[wiType.FieldDefinitions.Count];
             int i = 0;
-            foreach (FieldDefinition type in wiType.FieldDefinitions)
+            foreach (FieldDefinition field in wiType.FieldDefinitions)
             {
-                an[i] = type.Name;
+                names[i] = field.Name;
                 i++;
             }
-            return an;
+            return names;
         }
 
         public static StoredQueryCollection GetStoredQueries(TfsProject proj)
@@ -93,8 +91,7 @@ namespace TfsOutlookAddin
         public static StoredQueryCollection GetStoredQueries(string server, string project)
         {
             WorkItemStore wiStore = GetWorkItemStore(server);
-            StoredQueryCollection an = wiStore.Projects[project].StoredQueries;
-            return an;
+            return wiStore.Projects[project].StoredQueries;
         }
 
         public static string GetCurrentUserDisplayName(WorkItemStore wiStore)

@@ -567,7 +567,7 @@ namespace TfsOutlookAddin
             else if (inspector != null
                 && inspector.CurrentItem is MailItem && !isExplorerCall)
             {
-                mail = ((MailItem)inspector.CurrentItem);
+                mail = (MailItem)inspector.CurrentItem;
             }
             return mail;
         }

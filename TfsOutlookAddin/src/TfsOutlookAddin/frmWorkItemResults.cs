@@ -310,8 +310,8 @@ namespace TfsOutlookAddin
 				}
 			}
 
-			int rowIndex1 = currentCell.RowIndex;
-			int columnIndex1 = currentCell.ColumnIndex;
+			int startRowIndex = currentCell.RowIndex;
+			int startColumnIndex = currentCell.ColumnIndex;
 			// Repeating the same search from the cell that last matched moves one column past it,
 			// so F3 moves on to the next hit instead of finding the same cell again.
 			if (
@@ -321,7 +321,7 @@ namespace TfsOutlookAddin
 				currentCell.ColumnIndex == m_lastMatchedCell.ColumnIndex &&
 				currentCell.RowIndex == m_lastMatchedCell.RowIndex
 				)
-				columnIndex1 +=step;
+				startColumnIndex +=step;
 
 			// Remembered lower-cased, so the next call can tell a repeat search from a new one.
 			m_lastSearchedString = searchingString;
@@ -329,8 +329,8 @@ namespace TfsOutlookAddin
 			//Clear highlighting for last cell 
 			ClearLastMatchedCell();
 
-			int indexRow = rowIndex1;
-			int indexColumn = columnIndex1;
+			int indexRow = startRowIndex;
+			int indexColumn = startColumnIndex;
 			bool isBeginOfSearch = true;
 
 			while (true)
@@ -340,7 +340,7 @@ namespace TfsOutlookAddin
 				while (indexColumn >= 0 && indexColumn < columnsCount)
 				{
 					//If search reach the begin of search then stop search
-					if(!isBeginOfSearch && indexRow ==rowIndex1 && indexColumn == columnIndex1)
+					if(!isBeginOfSearch && indexRow ==startRowIndex && indexColumn == startColumnIndex)
 					{
 						MessageBox.Show("Find in work items\n\rA match is not found.", this.Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 						return;
