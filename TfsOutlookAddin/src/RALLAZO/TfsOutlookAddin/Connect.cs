@@ -461,13 +461,13 @@ namespace RALLAZO.TfsOutlookAddin {
         /// GetContent and OnAction. Labels are XML-escaped so that query or project names cannot
         /// break the markup.
         /// </summary>
-        private string getContentFromMenu(ContextMenuStrip menu, string separatorrefix, string itemPrefix, string onAction, string image) {
+        private string getContentFromMenu(ContextMenuStrip menu, string separatorPrefix, string itemPrefix, string onAction, string image) {
             System.Text.StringBuilder builder = new System.Text.StringBuilder("<menu xmlns=\"http://schemas.microsoft.com/office/2006/01/customui\">");
             System.Windows.Forms.ToolStripItemCollection items = (menu == null) ? null : menu.Items;
             if (items != null) {
                 for (int count = items.Count, i = 0; i < count; i++) {
                     if (items[i] is ToolStripSeparator) {
-                        builder.AppendFormat("<menuSeparator id=\"{0}{1}\"/>", separatorrefix, i);
+                        builder.AppendFormat("<menuSeparator id=\"{0}{1}\"/>", separatorPrefix, i);
                     } else {
                         string label = System.Security.SecurityElement.Escape(items[i].Text);
                         if (string.IsNullOrEmpty(image) ) {
@@ -611,7 +611,7 @@ namespace RALLAZO.TfsOutlookAddin {
             }
             Outlook.MailItem mailItem = m_MailItems[wiKey];
             if ((!string.IsNullOrEmpty(wiId)) && (!string.Equals(wiId, "0", StringComparison.InvariantCultureIgnoreCase))) {
-                mailItem.Subject = mailItem.Subject + " " + "Task " + wiId;
+                mailItem.Subject = mailItem.Subject + " " + Manager.MAIL_SUBJECT_DEFAULT_SUFFIX + wiId;
                 mailItem.Save();
             }
             string wiPath = getWIFolderPath(wiKey);

@@ -31,7 +31,7 @@ namespace RALLAZO.TfsOutlookAddin
 		{
 			get
 			{
-				return config == null ? null : config;
+				return config;
 			}
 		}
 
